@@ -30,17 +30,17 @@ namespace AEPPostProcessor
     /// </summary>
     private void SetupTaskType(Profile profile)
     {
-      if (profile.TaskType == Task.Types.SaveAttachments)
+      if (profile.TaskType == AEPShared.Task.Types.SaveAttachments)
       {
         _taskO = new TaskSaveAttachmentsO(_processData, profile);
         _taskRDO = new TaskSaveAttachmentsRDO(_processData, profile);
       }
-      else if (profile.TaskType == Task.Types.SaveEmailContent)
+      else if (profile.TaskType == AEPShared.Task.Types.SaveEmailContent)
       {
         _taskO = new TaskSaveEmailContentO(_processData, profile);
         _taskRDO = new TaskSaveEmailContentRDO(_processData, profile);
       }
-      else if (profile.TaskType == Task.Types.Print)
+      else if (profile.TaskType == AEPShared.Task.Types.Print)
       {
         _taskO = new TaskPrintO(_processData, profile);
         _taskRDO = new TaskPrintRDO(_processData, profile);
@@ -68,7 +68,7 @@ namespace AEPPostProcessor
           }
 
           // save processed items and known items lists
-          _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.PostProcessing);
+          _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Subsequent);
           _processData.KnownItems.Save();
         }
       }
@@ -99,7 +99,7 @@ namespace AEPPostProcessor
             {
               // AddDays(1) moves the upper bound to the day after DateTo, so mail received later
               // on DateTo still falls inside.
-              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-dd-MM 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-dd-MM 0:00")));
+              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
             }
 
             // sort items by received time (descending)
@@ -211,7 +211,7 @@ namespace AEPPostProcessor
             itemsFolder = itemsFolder.Restrict(sqlFilter);
             if (profile.PostProcessing.LimitTimeSpan)
             {
-              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-dd-MM 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-dd-MM 0:00")));
+              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
             }
 
             result += itemsFolder.Count;

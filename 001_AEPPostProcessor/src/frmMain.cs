@@ -47,7 +47,7 @@ namespace AEPPostProcessor
         // falls back to creating one when attaching yields nothing.
         if (Options.Instance.Outlook.UseOwnOutlookInstance)
         {
-          outlookApplication = (Microsoft.Office.Interop.Outlook.Application) Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+          outlookApplication = new Microsoft.Office.Interop.Outlook.Application();
         }
         else
         {
@@ -63,7 +63,7 @@ namespace AEPPostProcessor
       {
         try
         {
-          outlookApplication = (Microsoft.Office.Interop.Outlook.Application) Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+          outlookApplication = new Microsoft.Office.Interop.Outlook.Application();
         }
         catch (Exception ex)
         {

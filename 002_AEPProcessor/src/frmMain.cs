@@ -97,7 +97,7 @@ namespace AEPProcessor
                 {
                     try
                     {
-                        if (this.GetIsTestMode() || this._ipcData.ExecutionStatus == IPCData.ExecutionStates.ProcessingStarted)
+                        if (this.GetIsTestMode() || this._ipcData.ExecutionStatus == IPCData.ExecutionStates.StartProcessor)
                         {
                             try
                             {
@@ -116,7 +116,7 @@ namespace AEPProcessor
                             if (!this.GetIsTestMode())
                             {
                                 // Communicate that processing is done
-                                this._ipcData.ExecutionStatus = IPCData.ExecutionStates.ProcessingFinished;
+                                this._ipcData.ExecutionStatus = IPCData.ExecutionStates.ProcessorFinished;
                             }
                         }
                     }

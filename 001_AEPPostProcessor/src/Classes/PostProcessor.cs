@@ -54,7 +54,7 @@ namespace AEPPostProcessor.Classes
             // These flags are set even after a failure or a cancel, so the main application always
             // learns that catch-up ended.
             _processData.IPCData.PostProcessingFinished = true;
-            _processData.IPCData.ExecutionStatus = IPCData.ExecutionStates.CatchUpFinished;
+            _processData.IPCData.ExecutionStatus = IPCData.ExecutionStates.PostProcessorFinished;
 
             ProcessMonitor.ExitWord();
             OnBeforeExiting?.Invoke(this, EventArgs.Empty);

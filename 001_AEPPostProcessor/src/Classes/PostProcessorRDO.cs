@@ -1,4 +1,3 @@
-using AEPPostProcessor.Classes.Interfaces;
 using AEPShared;
 using Redemption;
 using System;
@@ -24,11 +23,11 @@ namespace AEPPostProcessor.Classes
         {
             // When the task type is none of these, _task stays null and ProcessEmail logs the
             // resulting exception for every message.
-            if (profile.TaskType == Task.Types.SaveAttachments)
+            if (profile.TaskType == AEPShared.Task.Types.SaveAttachments)
                 _task = new TaskSaveAttachmentsRDO(_processData, profile);
-            else if (profile.TaskType == Task.Types.SaveContent)
+            else if (profile.TaskType == AEPShared.Task.Types.SaveEmailContent)
                 _task = new TaskSaveEmailContentRDO(_processData, profile);
-            else if (profile.TaskType == Task.Types.Print)
+            else if (profile.TaskType == AEPShared.Task.Types.Print)
                 _task = new TaskPrintRDO(_processData, profile);
         }
 
@@ -59,7 +58,7 @@ namespace AEPPostProcessor.Classes
 
                     // Processed and known items are saved once per profile, after all folders; a
                     // cancel still reaches this point.
-                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Job);
+                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Subsequent);
                     _processData.KnownItems.Save();
                 }
             }

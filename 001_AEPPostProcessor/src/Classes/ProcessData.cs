@@ -69,7 +69,7 @@ namespace AEPPostProcessor.Classes
             // recorded.
             ProfileStatusses.RemoveNonExistingProfiles();
 
-            ProcessedItems = ProcessedItems.Load(true, ProcessedItem.ItemProcessType.Job);
+            ProcessedItems = ProcessedItems.Load(true, ProcessedItem.ItemProcessType.Subsequent);
             CatchUpSettings = CatchUpSettings.Load();
 
             KnownItems = KnownItems.Load();

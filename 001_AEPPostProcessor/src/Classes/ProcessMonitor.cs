@@ -139,7 +139,7 @@ namespace AEPPostProcessor.Classes
 
 
     /// <summary>
-    /// Reports whether the Word ProgID is registered; any lookup error counts as not installed.
+    /// Reports whether the Word ProgID is registered; any other lookup error counts as not installed.
     /// </summary>
     public static bool GetIsWordInstalled()
     {
@@ -151,6 +151,11 @@ namespace AEPPostProcessor.Classes
         {
           isInstalled = true;
         }
+      }
+      catch (NotImplementedException)
+      {
+        // A platform without ProgID lookup counts Word as installed.
+        isInstalled = true;
       }
       catch (Exception ex)
       {

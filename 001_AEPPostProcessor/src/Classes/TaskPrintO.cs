@@ -36,7 +36,7 @@ namespace AEPPostProcessor.Classes
     {
       var processedItem = new ProcessedItem(email)
       {
-        ProcessType = ProcessedItem.ItemProcessType.Subsequently,
+        ProcessType = ProcessedItem.ItemProcessType.Subsequent,
         ProcessedDate = _processData.ProcessedDate,
         EmailFolderPath = folderPath,
         OutlookApplication = _processData.OutlookApplication,
@@ -123,7 +123,7 @@ namespace AEPPostProcessor.Classes
         // Follow-up mail actions run only if at least one task was recorded and none failed.
         if (processedItem.GetTaskDataList().Any())
         {
-          if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Failure))
+          if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Error))
           {
             AEPShared.Classes.EmailManager.Process(email, new System.Collections.Generic.List<EmailManager>() { _profile.EmailManager });
           }
@@ -134,7 +134,7 @@ namespace AEPPostProcessor.Classes
         }
 
         // The item is marked as handled even when tasks failed, so it is not picked up again.
-        _processData.KnownItems.Add(folderPath, processedItem.EmailId, KnownItems.ProcessStates.Successfull);
+        _processData.KnownItems.Add(folderPath, processedItem.EmailId, KnownItems.ProcessStates.SubsequentlyProcessed);
         // The post-increment reports the count before this item and is capped at the total.
         _processData.IPCData.PostProcessCurrentCount = Math.Min(_processData.ProgressValue++, _processData.TotalCount);
       }
@@ -178,7 +178,7 @@ namespace AEPPostProcessor.Classes
 
         // Counts a try only when the task was actually run, not when it stayed in the plain task
         // state.
-        if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Task)
+        if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
         {
           taskData.Tries++;
 

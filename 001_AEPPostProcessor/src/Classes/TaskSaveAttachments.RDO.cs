@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using AEPShared.Classes;
 using System.Runtime.Remoting;
 using System.Security.Cryptography;
-using AEPShared.ManagedInterfaces;
 using System.Threading;
 
 namespace AEPPostProcessor.Classes
@@ -52,7 +51,7 @@ namespace AEPPostProcessor.Classes
 		{			
 			var processedItem = new ProcessedItem(email)
 			{
-				ProcessType = ProcessedItem.ItemProcessType.SubsequentlyProcessed,
+				ProcessType = ProcessedItem.ItemProcessType.Subsequent,
 				ProcessedDate = _processData.ProcessedDate,
 				EmailFolderPath = folderPath
 			};
@@ -110,7 +109,7 @@ namespace AEPPostProcessor.Classes
 
 							// A cancelled save counts no try and adds nothing to the profile's
 							// processed count.
-							if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Cancelled)
+							if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
 							{
 								taskData.Tries++;
 
@@ -137,7 +136,7 @@ namespace AEPPostProcessor.Classes
 				{
 					// Mail actions run only when no recorded task was skipped; one skip holds back
 					// the whole email.
-					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Skipped))
+					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Error))
 					{
 						EmailManager.Process(email, new List<EmailManager>() { _profile.EmailManager });
 					}

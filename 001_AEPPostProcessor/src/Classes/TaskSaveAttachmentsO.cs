@@ -33,7 +33,7 @@ namespace AEPPostProcessor.Classes
     {
       var processedItem = new ProcessedItem(email)
       {
-        ProcessType = ProcessedItem.ItemProcessType.Subsequently,
+        ProcessType = ProcessedItem.ItemProcessType.Subsequent,
         ProcessedDate = _processData.ProcessedDate,
         EmailFolderPath = folderPath,
       };
@@ -86,7 +86,7 @@ namespace AEPPostProcessor.Classes
                 result = FileWriter.Save(processedItem, taskData, false);
               }
 
-              if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Task)
+              if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
               {
                 taskData.Tries++;
 
@@ -113,7 +113,7 @@ namespace AEPPostProcessor.Classes
         // Follow-up mail actions run only if at least one task was recorded and none failed.
         if (processedItem.GetTaskDataList().Any())
         {
-          if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Failure))
+          if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Error))
           {
             AEPShared.Classes.EmailManager.Process(email, new System.Collections.Generic.List<EmailManager>() { _profile.EmailManager });
           }
@@ -123,7 +123,7 @@ namespace AEPPostProcessor.Classes
           _processData.IPCData.LastProcessedSubsequently = DateTime.Now.Ticks;
         }
 
-        _processData.KnownItems.Add(folderPath, processedItem.EmailId, KnownItems.ProcessStates.Successfull);
+        _processData.KnownItems.Add(folderPath, processedItem.EmailId, KnownItems.ProcessStates.SubsequentlyProcessed);
       }
       catch (Exception ex)
       {

@@ -48,7 +48,7 @@ namespace AEPPostProcessor.Classes
 		{			
 			var processedItem = new ProcessedItem(email)
 			{
-				ProcessType = ProcessedItem.ItemProcessType.SubsequentlyProcessed,
+				ProcessType = ProcessedItem.ItemProcessType.Subsequent,
 				ProcessedDate = _processData.ProcessedDate,
 				EmailFolderPath = folderPath,
 				OutlookApplication = _processData.OutlookApplication,
@@ -97,7 +97,7 @@ namespace AEPPostProcessor.Classes
 				{
 					// A single skipped task means the mail actions are not applied to the original
 					// email.
-					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Skipped))
+					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Error))
 					{
 						EmailManager.Process(email, new List<EmailManager>() { _profile.EmailManager });
 					}
@@ -136,7 +136,7 @@ namespace AEPPostProcessor.Classes
 
 				saved = FileWriter.Save(processedItem, taskData, allowNullAttachment);
 
-				if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Cancelled)
+				if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
 				{
 					taskData.Tries++;
 					

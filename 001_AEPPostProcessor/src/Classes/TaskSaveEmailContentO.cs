@@ -37,7 +37,7 @@ namespace AEPPostProcessor.Classes
 		{			
 			var processedItem = new ProcessedItem(email)
 			{
-				ProcessType = ProcessedItem.ItemProcessType.SubsequentlyProcessed,
+				ProcessType = ProcessedItem.ItemProcessType.Subsequent,
 				ProcessedDate = _processData.ProcessedDate,
 				EmailFolderPath = folderPath,
 				OutlookApplication = _processData.OutlookApplication,
@@ -84,7 +84,7 @@ namespace AEPPostProcessor.Classes
 
 				if (processedItem.GetTaskDataList().Any())
 				{
-					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Skipped))
+					if (processedItem.GetTaskDataList().All(t => t.ExecutionStatus != TaskData.TaskExecutionStatus.Error))
 					{
 						EmailManager.Process(email, new List<EmailManager>() { _profile.EmailManager });
 					}				
@@ -123,7 +123,7 @@ namespace AEPPostProcessor.Classes
 
 				saved = FileWriter.Save(processedItem, taskData, allowNullAttachment);
 
-				if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Cancelled)
+				if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
 				{					
 					taskData.Tries++;
 					

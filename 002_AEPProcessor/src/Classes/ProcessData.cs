@@ -80,7 +80,7 @@ namespace AEPProcessor.Classes
                 // Items are handled oldest first, ordered by received date.
                 ItemsToProcess = ReceivedItems.Load(false).Items.OrderBy(i => i.ReceivedDate).ToList();
 
-                ProcessedItems = ProcessedItems.Load(includeTaskData: true);
+                ProcessedItems = ProcessedItems.Load(true, ProcessedItem.ItemProcessType.Regular);
                 ProfileStatusses = ProfileStatusses.Load();
                 // Statuses of profiles that no longer exist are dropped before any new status is
                 // recorded.

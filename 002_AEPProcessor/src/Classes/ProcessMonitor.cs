@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
-using System.StringResourcesNS;
 using AEPShared;
 using Exception = System.Exception;
 

@@ -170,7 +170,7 @@ namespace AEPProcessor.Classes
                 else
                     result = Printer.Print(processedItem, taskData, allowNullAttachment);
 
-                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NotNeeded)
+                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
                 {
                     taskData.Tries++;
                     // The error flag is only ever set to true within an item, so one failed print

@@ -157,7 +157,7 @@ namespace AEPProcessor.Classes
                 else
                     result = Printer.Print(processedItem, taskData, allowNullAttachment);
 
-                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NotNeeded)
+                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
                 {
                     taskData.Tries++;
                     _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.Error;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 using AEPShared;
-using System.StringResourcesNS;
 using System.Threading;
 using Exception = System.Exception;
 
@@ -56,7 +55,7 @@ namespace AEPProcessor.Classes
                         // save the attachment for each profile in the list
                         foreach (Profile profile in _processData.Profiles.List)
                         {
-                            if (profile.Active && profile.TaskType == AEPShared.Task.Types.save_attachments)
+                            if (profile.Active && profile.TaskType == AEPShared.Task.Types.SaveAttachments)
                             {
                                 // Profiles created after the mail was detected are skipped, so a
                                 // new profile never acts on mail that was already waiting.
@@ -104,13 +103,13 @@ namespace AEPProcessor.Classes
                                             // A canceled save is neither counted as a try nor
                                             // notified, but it can still be kept below if its
                                             // status is persistable.
-                                            if (taskData.ProcessStatus != TaskData.TaskProcessStatus.save_canceled)
+                                            if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
                                             {
                                                 taskData.Tries++;
                                                 // The error flag is OR-ed in, so once any save for
                                                 // this mail fails it stays set for the rest of the
                                                 // run.
-                                                _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.error;
+                                                _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.Error;
                                                 if (result)
                                                 {
                                                     // only play sound once per processed email
@@ -156,7 +155,7 @@ namespace AEPProcessor.Classes
                     _processData.ProcessedItems.Add(processedItem);
 
                     // save the processed item so it might be recovered ass an AEPProcess issue is encountered while doing end-user interaction
-                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.save_attachments);
+                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Regular);
 
                     // In test mode the shared last-processed time stays untouched.
                     if (!_processData.TestMode)

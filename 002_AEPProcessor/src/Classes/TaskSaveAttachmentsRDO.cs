@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using AEPShared;
-using System.StringResourcesNS;
 using System.Threading;
 using Exception = System.Exception;
 
@@ -54,7 +53,7 @@ namespace AEPProcessor.Classes
                         // save the attachment for each profile in the list
                         foreach (Profile profile in _processData.Profiles.List)
                         {
-                            if (profile.Active && profile.TaskType == AEPShared.Task.Types.save_attachments)
+                            if (profile.Active && profile.TaskType == AEPShared.Task.Types.SaveAttachments)
                             {
                                 // Profiles created after the mail was detected do not act on it.
                                 if (profile.CreationTime <= receivedItem.DetectedDate)
@@ -101,12 +100,12 @@ namespace AEPProcessor.Classes
                                             }
                                             // A canceled save adds no try and sends no
                                             // notification.
-                                            if (taskData.ProcessStatus != TaskData.TaskProcessStatus.save_canceled)
+                                            if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
                                             {
                                                 taskData.Tries++;
                                                 // The error flag only ever accumulates, so one
                                                 // failure stops any sound for the rest of this mail.
-                                                _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.error;
+                                                _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.Error;
                                                 if (result)
                                                 {
                                                     // only play sound once per processed email
@@ -151,7 +150,7 @@ namespace AEPProcessor.Classes
                     _processData.ProcessedItems.Add(processedItem);
 
                     // save the processed item so it might be recovered ass an AEPProcess issue is encountered while doing end-user interaction
-                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.save_attachments);
+                    _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Regular);
 
                     // In test mode the shared last-processed time stays untouched.
                     if (!_processData.TestMode)

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using AEPShared;
-using System.StringResourcesNS;
 using Exception = System.Exception;
 
 namespace AEPProcessor.Classes
@@ -48,7 +47,7 @@ namespace AEPProcessor.Classes
             {
                 // save the attachment for each profile in the list
                 Profile profile = _processData.Profiles.List[i];
-                if (profile.Active && profile.TaskType == AEPShared.Task.Types.save_emails)
+                if (profile.Active && profile.TaskType == AEPShared.Task.Types.SaveEmailContent)
                 {
                     if (profile.CreationTime <= receivedItem.DetectedDate)
                     {
@@ -105,7 +104,7 @@ namespace AEPProcessor.Classes
                 _processData.ProcessedItems.Add(processedItem);
 
                 // save the processed item so it might be recovered ass an AEPProcess issue is encountered while doing end-user interaction
-                _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.save_attachments);
+                _processData.ProcessedItems.Save(ProcessedItem.ItemProcessType.Regular);
 
                 if (!_processData.TestMode)
                 {
@@ -130,10 +129,10 @@ namespace AEPProcessor.Classes
                 };
 
                 result = FileWriter.Save(processedItem, taskData, allowNullAttachment);
-                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.save_canceled)
+                if (taskData.ProcessStatus != TaskData.TaskProcessStatus.NoMatch)
                 {
                     taskData.Tries++;
-                    _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.error;
+                    _processData.EMailProcessingHasErrors |= taskData.ProcessStatus == TaskData.TaskProcessStatus.Error;
                     if (result)
                     {
                         // only play sound once per processed email
@@ -141,7 +140,7 @@ namespace AEPProcessor.Classes
                         {
                             _processData.EmailManagers.Clear();
                         }
-                        else if (taskData.ProcessStatus != TaskData.TaskProcessStatus.error)
+                        else if (taskData.ProcessStatus != TaskData.TaskProcessStatus.Error)
                         {
                             _processData.EmailManagers.Add(profile.EmailManager);
                             profile.Notification.ExecutePlaySound();

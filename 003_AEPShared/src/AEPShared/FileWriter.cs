@@ -67,7 +67,7 @@ namespace AEPShared {
 		private static string GetFinalFileName(ProcessedItem processedItem, string path) {
 			// Only email saves get an extension appended here; attachment paths already carry the
 			// attachment's own file name.
-			if (processedItem.Profile.TaskType != Task.Types.SaveEmail) {
+			if (processedItem.Profile.TaskType != Task.Types.SaveEmailContent) {
 				return path;
 			}
 
@@ -214,7 +214,7 @@ namespace AEPShared {
 			for (int iteration = 1; iteration <= 20; iteration++) {
 				taskData.FullPath = fullPathOrg;
 				try {
-					if (processedItem.Profile.TaskType == Task.Types.SaveEmail) {
+					if (processedItem.Profile.TaskType == Task.Types.SaveEmailContent) {
 						errorMessage = SharedGlobalStrings.FehlerBeimSpeichernDerEmail + ": \"" + taskData.FullPath + "\"";
 						SaveEmail(processedItem, taskData);
 					} else if (processedItem.Profile.TaskType == Task.Types.SaveAttachments) {

@@ -46,7 +46,7 @@ namespace AEPShared
             PostProcessing = new PostProcessing();
             Notification = new Notification();
             EmailManager = new EmailManager();
-            TaskType = Task.Types.SaveAttachment;
+            TaskType = Task.Types.SaveAttachments;
             ShowColor = false;
             Color = Color.LightSkyBlue;
             TaskSaveAttachments = new TaskSaveAttachments();

@@ -142,7 +142,7 @@ namespace AEPShared
         /// </summary>
         public virtual Task.Types GetTaskType()
         {
-            return Task.Types.SaveEmail;
+            return Task.Types.SaveEmailContent;
         }
 
         public virtual string GetStatusCaption()

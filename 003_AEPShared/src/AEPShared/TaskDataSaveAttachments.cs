@@ -14,7 +14,7 @@ namespace AEPShared
 
         public override Task.Types GetTaskType()
         {
-            return Task.Types.SaveAttachment;
+            return Task.Types.SaveAttachments;
         }
 
         /// <summary>
