@@ -1,3 +1,4 @@
+// Stand-in for Microsoft Excel's interop library: a worksheet's print settings (interface; SheetPageSetup holds them).
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Interop.Excel
@@ -7,13 +8,9 @@ namespace Microsoft.Office.Interop.Excel
     
     
     /// <summary>
-    /// Embedded interop type, matched to Excel by GUID and dispatch IDs only; members are called
-    /// through IDispatch.
+    /// Declared as Excel's interop interface; the dispatch IDs stay for reference only.
     /// </summary>
-    [TypeIdentifierAttribute()]
     [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIDispatch)]
-    [GuidAttribute("000208B4-0000-0000-C000-000000000046")]
-    [ComImport()]
     public interface PageSetup
     {
         
@@ -23,11 +20,9 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(1013)]
         object FitToPagesTall
         {
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(1013)]
             [return: MarshalAs(UnmanagedType.Struct)]
             get;
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(1013)]
             [param: In()]
             [param: MarshalAs(UnmanagedType.Struct)]
@@ -40,11 +35,9 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(1014)]
         object FitToPagesWide
         {
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(1014)]
             [return: MarshalAs(UnmanagedType.Struct)]
             get;
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(1014)]
             [param: In()]
             [param: MarshalAs(UnmanagedType.Struct)]
@@ -54,10 +47,8 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(134)]
         Microsoft.Office.Interop.Excel.XlPageOrientation Orientation
         {
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(134)]
             get;
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(134)]
             set;
         }
@@ -69,11 +60,9 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(663)]
         object Zoom
         {
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(663)]
             [return: MarshalAs(UnmanagedType.Struct)]
             get;
-            [MethodImplAttribute(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(663)]
             [param: In()]
             [param: MarshalAs(UnmanagedType.Struct)]

@@ -1,3 +1,4 @@
+// Stand-in for Microsoft Excel's interop library: the workbooks collection (interface; WorkbookCollection opens files).
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Interop.Excel
@@ -14,10 +15,7 @@ namespace Microsoft.Office.Interop.Excel
     /// Only the members this program uses are declared; the dispatch ID, not the order, binds each
     /// one.
     /// </summary>
-    [TypeIdentifierAttribute()]
-    [GuidAttribute("000208DB-0000-0000-C000-000000000046")]
     [DefaultMemberAttribute("_Default")]
-    [ComImport()]
     public interface Workbooks : IEnumerable
     {
         
@@ -28,7 +26,6 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(1923)]
         [LCIDConversionAttribute(15)]
         [return: MarshalAsAttribute(UnmanagedType.Interface)]
-        [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         Microsoft.Office.Interop.Excel.Workbook Open(
                         [In()]
                         [MarshalAsAttribute(UnmanagedType.BStr)]

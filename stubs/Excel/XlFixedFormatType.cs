@@ -1,3 +1,4 @@
+// Stand-in for Microsoft Excel's interop library: the export formats, with Excel's values.
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Interop.Excel
@@ -8,7 +9,6 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// Values are passed to Excel as-is: 0 is PDF, 1 is XPS.
     /// </summary>
-    [TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlFixedFormatType")]
     public enum XlFixedFormatType
     {
         

@@ -1,3 +1,4 @@
+// Stand-in for Microsoft Excel's interop library: page orientation, with Excel's values.
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Interop.Excel
@@ -5,7 +6,6 @@ namespace Microsoft.Office.Interop.Excel
     using System.Runtime.InteropServices;
     
     
-    [TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlPageOrientation")]
     public enum XlPageOrientation
     {
         

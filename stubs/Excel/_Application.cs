@@ -1,3 +1,4 @@
+// Stand-in for Microsoft Excel's interop library: the application interface (Application implements it).
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Interop.Excel
@@ -8,20 +9,15 @@ namespace Microsoft.Office.Interop.Excel
     
     
     /// <summary>
-    /// Partial embedded view of the Excel application; the GUID must match Excel's _Application
-    /// interface.
+    /// Partial view of the Excel application, the members this program uses.
     /// </summary>
-    [TypeIdentifierAttribute()]
-    [GuidAttribute("000208D5-0000-0000-C000-000000000046")]
     [DefaultMemberAttribute("_Default")]
-    [ComImport()]
     public interface _Application
     {
         
         [DispIdAttribute(572)]
         Microsoft.Office.Interop.Excel.Workbooks Workbooks
         {
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(572)]
             [return: MarshalAsAttribute(UnmanagedType.Interface)]
             get;
@@ -30,7 +26,6 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(0)]
         string _Default
         {
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(0)]
             [return: MarshalAsAttribute(UnmanagedType.BStr)]
             get;
@@ -43,11 +38,9 @@ namespace Microsoft.Office.Interop.Excel
         bool DisplayAlerts
         {
             [LCIDConversionAttribute(0)]
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(343)]
             get;
             [LCIDConversionAttribute(0)]
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(343)]
             [param: In()]
             set;
@@ -57,7 +50,6 @@ namespace Microsoft.Office.Interop.Excel
         /// Releases the Excel process.
         /// </summary>
         [DispIdAttribute(302)]
-        [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void Quit();
         
         /// <summary>
@@ -67,11 +59,9 @@ namespace Microsoft.Office.Interop.Excel
         bool ScreenUpdating
         {
             [LCIDConversionAttribute(0)]
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(382)]
             get;
             [LCIDConversionAttribute(0)]
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(382)]
             [param: In()]
             set;
@@ -83,10 +73,8 @@ namespace Microsoft.Office.Interop.Excel
         [DispIdAttribute(2251)]
         bool DisplayDocumentActionTaskPane
         {
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(2251)]
             get;
-            [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispIdAttribute(2251)]
             [param: In()]
             set;

@@ -1,3 +1,4 @@
+// Stand-in for the Office core interop library: the tri-state Office passes for booleans.
 #pragma warning disable 1591
 
 namespace Microsoft.Office.Core
@@ -7,7 +8,6 @@ namespace Microsoft.Office.Core
     /// <summary>
     /// Office tri-state: true is -1, as in COM booleans, not 1.
     /// </summary>
-    [TypeIdentifierAttribute("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoTriState")]
     public enum MsoTriState
     {
         msoTrue = -1,
