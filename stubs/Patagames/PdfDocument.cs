@@ -21,6 +21,11 @@ namespace Patagames.Pdf.Net
         public PdfPageCollection Pages { get; private set; }
 
         /// <summary>
+        /// True when the file's only standard font is Courier (plain text printed monospaced).
+        /// </summary>
+        internal bool Monospace { get; private set; }
+
+        /// <summary>
         /// Reads the file: its pages are the objects of type /Page, in the file itself or in
         /// compressed object streams; a file that is no PDF throws.
         /// </summary>
@@ -49,7 +54,9 @@ namespace Patagames.Pdf.Net
                 count += PageType.Matches(Inflate(s, stream)).Count;
             }
             while (pages.Count < count) pages.Add(new PdfPageInfo());
-            return new PdfDocument(new PdfPageCollection(pages));
+            return new PdfDocument(new PdfPageCollection(pages)) {
+                Monospace = s.Contains("/BaseFont /Courier") && !Regex.IsMatch(s, @"/BaseFont\s*/(?!Courier)"),
+            };
         }
 
         public void Dispose()

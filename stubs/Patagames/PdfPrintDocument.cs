@@ -57,7 +57,15 @@ namespace Patagames.Pdf.Net.Controls.WinForms
                 return;
             }
             float size = (page.FontSize > 0 ? page.FontSize : 11f) * scale;
-            using (var font = new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Point)) {
+            FontFamily family = _document.Monospace ? FontFamily.GenericMonospace : FontFamily.GenericSansSerif;
+            // The sheet's font runs wider than the PDF's standard font: the size shrinks until the
+            // widest line fits between the page's left margin and the same margin on the right.
+            using (var nominal = new Font(family, size, GraphicsUnit.Point)) {
+                float widest = page.Lines.Max(line => graphics.MeasureString(line, nominal).Width);
+                float room = (page.Width - 2 * page.X) * scale;
+                if (widest > room && room > 0) size *= room / widest;
+            }
+            using (var font = new Font(family, size, GraphicsUnit.Point)) {
                 float y = (page.Height - page.Y) * scale - size;
                 foreach (string line in page.Lines) {
                     graphics.DrawString(line, font, Brushes.Black, page.X * scale, y);

@@ -71,7 +71,7 @@ namespace AEPProcessor.Classes
                         if (alreadyRunningApplication == null)
                         {
                             // start new, hidden instance of Word
-                            alreadyRunningApplication = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+                            alreadyRunningApplication = new Microsoft.Office.Interop.Word.Application();
                         }
                     }
                     catch (Exception)
@@ -88,7 +88,7 @@ namespace AEPProcessor.Classes
                     {
                         ErrorLog.Instance.Add(new ErrorLogItem(ex));
                     }
-                    Microsoft.Office.Interop.Word.Application word = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+                    Microsoft.Office.Interop.Word.Application word = new Microsoft.Office.Interop.Word.Application();
                     word.Visible = false;
                     word.DisplayAlerts = WdAlertLevel.wdAlertsNone;
                     _word = word;

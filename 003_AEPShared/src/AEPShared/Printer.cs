@@ -574,7 +574,7 @@ namespace AEPShared
                 app.Quit();
                 // The instance is quit first and then its COM reference released so the Excel
                 // process can exit.
-                if (app != null)
+                if (app != null && Marshal.IsComObject(app))
                 {
                     Marshal.FinalReleaseComObject(app);
                 }

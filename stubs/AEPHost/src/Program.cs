@@ -48,7 +48,7 @@ namespace AEPHost
             RemotingServices.Marshal(_ipcData, "AEPServerMethods", typeof(IPCData));
 
             // AEPPostProcessor ends the whole process with Environment.Exit: show its last state.
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => PrintChanges();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { File.AppendAllText("/tmp/h5run/pe.txt", "pe " + _ipcData.PostProcessingFinished + "\n"); PrintChanges(); File.AppendAllText("/tmp/h5run/pe.txt", "printed\n"); };
 
             int result = mode == "processor" ? RunProcessor() : RunPostProcessor(args);
 
