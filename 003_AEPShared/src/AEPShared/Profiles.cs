@@ -97,11 +97,9 @@ namespace AEPShared
                 profile = JsonConvert.DeserializeObject<Profile>(JsonConvert.SerializeObject(profileToCopy, Formatting.Indented)); ;
                 // An existing copy suffix is stripped first so copying a copy does not stack
                 // suffixes.
-                Regex regexToBeRemoved = new Regex(" - " + SharedGlobalStrings.Kopie + " " + @"\(\d\)");
+                Regex regexToBeRemoved = new Regex(" - " + SharedGlobalStrings.Kopie + " " + @"\(\d+\)");
                 profile.Name = regexToBeRemoved.Replace(profile.Name, "");
-                // Only one-digit copy numbers match, so numbering past 9 does not keep counting up
-                // from the highest.
-                Regex regex = new Regex(Regex.Escape(profile.Name) + " - " + SharedGlobalStrings.Kopie + " " + @"\((\d)\)");
+                Regex regex = new Regex(Regex.Escape(profile.Name) + " - " + SharedGlobalStrings.Kopie + " " + @"\((\d+)\)");
                 int count = 0;
                 foreach (Profile prof in List)
                 {
