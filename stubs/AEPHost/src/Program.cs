@@ -27,8 +27,7 @@ namespace AEPHost
 
         private static Mutex _mutex;
         private static IPCData _ipcData;
-        private static string _lastState = "";
-        private static readonly object _printLock = new object();
+        private static StatePrinter _printer;
 
         static int Main(string[] args)
         {
@@ -48,11 +47,14 @@ namespace AEPHost
             RemotingServices.Marshal(_ipcData, "AEPServerMethods", typeof(IPCData));
 
             // AEPPostProcessor ends the whole process with Environment.Exit: show its last state.
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { File.AppendAllText("/tmp/h5run/pe.txt", "pe " + _ipcData.PostProcessingFinished + "\n"); PrintChanges(); File.AppendAllText("/tmp/h5run/pe.txt", "printed\n"); };
+            // Mono runs this handler in the helper's AppDomain, where this class's static fields
+            // are unset, so it reaches the printer only through the captured local.
+            var printer = _printer = new StatePrinter(_ipcData);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => printer.PrintChanges();
 
             int result = mode == "processor" ? RunProcessor() : RunPostProcessor(args);
 
-            PrintChanges();
+            _printer.PrintChanges();
             ChannelServices.UnregisterChannel(channel);
             _mutex.Close();
             return result;
@@ -193,16 +195,17 @@ namespace AEPHost
             DateTime end = DateTime.Now.AddSeconds(cTimeoutSeconds);
             while (DateTime.Now < end && helper.IsAlive)
             {
-                PrintChanges();
+                _printer.PrintChanges();
                 if (done()) return true;
                 if (cancelAfter > 0 && !_ipcData.CancelPostProcessing && _ipcData.PostProcessCurrentCount >= cancelAfter)
                 {
                     _ipcData.CancelPostProcessing = true;
                     Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} CancelPostProcessing set");
                 }
-                Thread.Sleep(200);
+                // Finer steps when cancelling, so it stops close to the asked count.
+                Thread.Sleep(cancelAfter > 0 ? 20 : 200);
             }
-            PrintChanges();
+            _printer.PrintChanges();
             if (!done()) Console.WriteLine(helper.IsAlive ? "Timed out" : "Helper ended before finishing");
             return done();
         }
@@ -223,20 +226,34 @@ namespace AEPHost
             }
         }
 
-        private static void PrintChanges()
+        /// <summary>
+        /// Prints the IPC data whenever it differs from what was printed last.
+        /// </summary>
+        private class StatePrinter
         {
-            lock (_printLock)
+            private readonly IPCData _ipcData;
+            private string _lastState = "";
+
+            public StatePrinter(IPCData ipcData)
             {
-                string state = $"ExecutionStatus={_ipcData.ExecutionStatus}"
-                    + $" LastProcessedRegularly={_ipcData.LastProcessedRegularly}"
-                    + $" LastProcessedSubsequently={_ipcData.LastProcessedSubsequently}"
-                    + $" PostProcess={_ipcData.PostProcessCurrentCount}/{_ipcData.PostProcessTotalCount}"
-                    + $" PostProcessingFinished={_ipcData.PostProcessingFinished}";
-                if (state != _lastState)
+                _ipcData = ipcData;
+            }
+
+            public void PrintChanges()
+            {
+                lock (this)
                 {
-                    _lastState = state;
-                    Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} {state}");
-                    Console.Out.Flush();
+                    string state = $"ExecutionStatus={_ipcData.ExecutionStatus}"
+                        + $" LastProcessedRegularly={_ipcData.LastProcessedRegularly}"
+                        + $" LastProcessedSubsequently={_ipcData.LastProcessedSubsequently}"
+                        + $" PostProcess={_ipcData.PostProcessCurrentCount}/{_ipcData.PostProcessTotalCount}"
+                        + $" PostProcessingFinished={_ipcData.PostProcessingFinished}";
+                    if (state != _lastState)
+                    {
+                        _lastState = state;
+                        Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} {state}");
+                        Console.Out.Flush();
+                    }
                 }
             }
         }
