@@ -55,7 +55,15 @@ namespace AEPShared
         {
             if (!string.IsNullOrEmpty(PrinterName))
             {
-                printerSettings.PrinterName = PrinterName;
+                try
+                {
+                    printerSettings.PrinterName = PrinterName;
+                }
+                catch (System.NullReferenceException)
+                {
+                    // Mono throws for a printer it does not know, after taking the name; IsValid
+                    // then reports it, as on Windows.
+                }
             }
             printerSettings.Copies = Copies;
             printerSettings.Collate = Collate;

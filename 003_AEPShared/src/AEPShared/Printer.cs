@@ -163,11 +163,12 @@ namespace AEPShared
                 oldprintSettings.AssignToPageSettings(printerSettings);
 
                 // Success is only set after printing returned without throwing; an exception is
-                // only logged and leaves the earlier status.
+                // logged and ends in Error.
                 taskData.ProcessStatus = TaskData.TaskProcessStatus.Success;
             }
             catch (Exception ex)
             {
+                taskData.ProcessStatus = TaskData.TaskProcessStatus.Error;
                 ErrorLog.Instance.Add(new ErrorLogItem(ex));
             }
 
