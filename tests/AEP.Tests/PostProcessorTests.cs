@@ -84,7 +84,7 @@ namespace AEP.Tests
                 var ipcData = new IPCData();
                 var processData = new AEPPostProcessor.Classes.ProcessData(new Outlook.Application(), CancelAt.Proxy(ipcData, 2));
 
-                RunCatchUp(processData, rdo);
+                TestFolder.RunCatchUp(processData, rdo);
 
                 Assert.True(ipcData.CancelPostProcessing);
                 Assert.Equal(new[] { "invoice-10.pdf", "invoice-11.pdf" }, SavedFiles(t));
@@ -107,7 +107,7 @@ namespace AEP.Tests
                 Profile profile = SaveProfile(t);
                 new CatchUpSettings { ProfileIDs = { profile.Id }, LimitPeriod = true, DateFrom = Day(11), DateTo = Day(11) }.Save();
                 var app = new Outlook.Application();
-                RunCatchUp(new AEPPostProcessor.Classes.ProcessData(app, new IPCData()), false);
+                TestFolder.RunCatchUp(new AEPPostProcessor.Classes.ProcessData(app, new IPCData()), false);
 
                 var received = ReceivedItems.Load(false);
                 var session = RedemptionLoader.new_RDOSession();
@@ -142,10 +142,7 @@ namespace AEP.Tests
             var profile = new Profile { Name = "Catch-up", TaskType = AEPShared.Task.Types.SaveAttachments };
             profile.FolderManager.CheckedFoldersList.Add(Inbox);
             profile.TaskSaveAttachments.StorageManager.StoragePath = Path.Combine(t.Root, "out");
-            var profiles = Profiles.Load();
-            profiles.Add(profile);
-            profiles.Save();
-            return profile;
+            return TestFolder.SaveProfile(profile);
         }
 
         private static IEnumerable<string> SavedFiles(TestFolder t)
@@ -187,21 +184,6 @@ namespace AEP.Tests
                 RemotingServices.Disconnect(ipcData);
                 ChannelServices.UnregisterChannel(channel);
             }
-        }
-
-        /// <summary>
-        /// PostProcessor.ProcessItems ends the process, so this takes its steps up to there and
-        /// runs the internal PostProcessorO/PostProcessorRDO by name.
-        /// </summary>
-        private static void RunCatchUp(AEPPostProcessor.Classes.ProcessData processData, bool rdo)
-        {
-            Profile profile = Profiles.Load().List.First(p => processData.CatchUpSettings.ProfileIDs.Contains(p.Id));
-            profile.PostProcessing.Active = true;
-            profile.PostProcessing.LimitTimeSpan = processData.CatchUpSettings.LimitPeriod;
-            profile.PostProcessing.DateFrom = processData.CatchUpSettings.DateFrom;
-            profile.PostProcessing.DateTo = processData.CatchUpSettings.DateTo;
-            var type = typeof(AEPPostProcessor.Classes.ProcessData).Assembly.GetType(rdo ? "AEPPostProcessor.Classes.PostProcessorRDO" : "AEPPostProcessor.PostProcessorO", true);
-            type.GetMethod("ProcessItems").Invoke(Activator.CreateInstance(type, processData), new object[] { profile });
         }
 
         /// <summary>

@@ -162,9 +162,7 @@ namespace AEP.Tests
         /// </summary>
         private static AEPProcessor.Classes.ProcessData Run(TestFolder t, Profile profile, string task, bool rdo, MimeKit.MimeMessage mail)
         {
-            var profiles = new Profiles();
-            profiles.Add(profile);
-            profiles.Save();
+            TestFolder.SaveProfile(profile);
             t.AddMail("Mailbox/Inbox", mail);
             var processData = new AEPProcessor.Classes.ProcessData(new Outlook.Application(), new IPCData(), false);
             var folder = processData.Session.GetFolderFromPath(Inbox);

@@ -44,10 +44,7 @@ namespace AEP.Tests
             profile.TaskSaveAttachments.StorageManager.StoragePath = Out(t);
             profile.TaskSaveEmails.StorageManager.StoragePath = Out(t);
             setup?.Invoke(profile);
-            Profiles profiles = Profiles.Load();
-            profiles.Add(profile);
-            profiles.Save();
-            return profile;
+            return TestFolder.SaveProfile(profile);
         }
 
         /// <summary>The inbox's mails as the main program hands them over (Id = EntryID).</summary>

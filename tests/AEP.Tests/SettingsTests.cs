@@ -25,7 +25,7 @@ namespace AEP.Tests
                 profiles.Save();
 
                 Options.Instance.Processing.PauseInMs = 4321;
-                Options.Instance.Save();
+                new Serializer(AppData.GetAppDataPath(Options.cFileName)).Save(Options.Instance);
                 Options.Instance.Processing.PauseInMs = 1;
 
                 var knownItems = new KnownItems();

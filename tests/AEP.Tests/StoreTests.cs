@@ -64,7 +64,7 @@ namespace AEP.Tests
             {
                 var profile = NewProfile(t);
                 profile.Filter.Subject = "Invoice";
-                SaveProfiles(profile);
+                TestFolder.SaveProfile(profile);
                 t.AddMail("Mailbox/Inbox", TestFolder.Mail("Invoice 7", new DateTime(2026, 3, 5, 12, 0, 0), ("invoice.pdf", Pdf)));
                 t.AddMail("Mailbox/Inbox", TestFolder.Mail("Newsletter", new DateTime(2026, 3, 6, 12, 0, 0), ("news.pdf", Pdf)));
 
@@ -123,7 +123,7 @@ namespace AEP.Tests
             using (var t = NewStore())
             {
                 var profile = NewProfile(t);
-                SaveProfiles(profile);
+                TestFolder.SaveProfile(profile);
                 new CatchUpSettings { ProfileIDs = { profile.Id }, LimitPeriod = true, DateFrom = new DateTime(2026, 3, 5), DateTo = new DateTime(2026, 3, 5) }.Save();
                 t.AddMail("Mailbox/Inbox", TestFolder.Mail("March", new DateTime(2026, 3, 5, 12, 0, 0), ("march.pdf", Pdf)));
                 t.AddMail("Mailbox/Inbox", TestFolder.Mail("May", new DateTime(2026, 5, 3, 12, 0, 0), ("may.pdf", Pdf)));
@@ -132,7 +132,7 @@ namespace AEP.Tests
 
                 var ipcData = new IPCData();
                 var processData = new AEPPostProcessor.Classes.ProcessData(new Outlook.Application(), ipcData);
-                RunCatchUp(processData, rdo);
+                TestFolder.RunCatchUp(processData, rdo);
 
                 Assert.Equal(2, ipcData.PostProcessTotalCount);
                 Assert.Equal(new[] { "March", "March late" }, processData.ProcessedItems.Items.Select(i => i.Subject).OrderBy(s => s));
@@ -146,7 +146,7 @@ namespace AEP.Tests
             using (var t = NewStore())
             {
                 var profile = NewProfile(t);
-                SaveProfiles(profile);
+                TestFolder.SaveProfile(profile);
                 var message = TestFolder.Mail("Secret", new DateTime(2026, 3, 5, 12, 0, 0), ("secret.pdf", Pdf));
                 var certificate = WriteSmimeKey(Path.Combine(t.Store, "smime.pfx"));
                 using (var context = new TemporarySecureMimeContext())
@@ -182,13 +182,6 @@ namespace AEP.Tests
             return profile;
         }
 
-        private static void SaveProfiles(Profile profile)
-        {
-            var profiles = new Profiles();
-            profiles.Add(profile);
-            profiles.Save();
-        }
-
         private static (Outlook.Application, RDOSession) Sessions()
         {
             var app = new Outlook.Application();
@@ -212,22 +205,6 @@ namespace AEP.Tests
                 ? new object[] { processData.Session.GetMessageFromID(id), receivedItem }
                 : new object[] { processData.OutlookApplication, processData.OutlookNameSpace.GetItemFromID(id), receivedItem };
             type.GetMethod("ProcessItem").Invoke(task, args);
-        }
-
-        /// <summary>
-        /// PostProcessor.ProcessItems ends the process (Environment.Exit), so this does its
-        /// steps up to that point and runs the internal PostProcessorO/PostProcessorRDO by name.
-        /// </summary>
-        private static void RunCatchUp(AEPPostProcessor.Classes.ProcessData processData, bool rdo)
-        {
-            Profile profile = Profiles.Load().List.First(p => processData.CatchUpSettings.ProfileIDs.Contains(p.Id));
-            profile.PostProcessing.Active = true;
-            profile.PostProcessing.LimitTimeSpan = processData.CatchUpSettings.LimitPeriod;
-            profile.PostProcessing.DateFrom = processData.CatchUpSettings.DateFrom;
-            profile.PostProcessing.DateTo = processData.CatchUpSettings.DateTo;
-            var type = typeof(AEPPostProcessor.Classes.ProcessData).Assembly.GetType(rdo ? "AEPPostProcessor.Classes.PostProcessorRDO" : "AEPPostProcessor.PostProcessorO", true);
-            object postProcessor = Activator.CreateInstance(type, processData);
-            type.GetMethod("ProcessItems").Invoke(postProcessor, new object[] { profile });
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using AEPShared;
 using MimeKit;
 using Xunit;
@@ -41,6 +42,30 @@ namespace AEP.Tests
             var file = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".eml");
             message.WriteTo(file);
             return file;
+        }
+
+        /// <summary>Adds the profile to Profiles.json as the main program does.</summary>
+        public static Profile SaveProfile(Profile profile)
+        {
+            Profiles profiles = Profiles.Load();
+            profiles.Add(profile);
+            profiles.Save();
+            return profile;
+        }
+
+        /// <summary>
+        /// PostProcessor.ProcessItems ends the process (Environment.Exit), so this does its
+        /// steps up to that point and runs the internal PostProcessorO/PostProcessorRDO by name.
+        /// </summary>
+        public static void RunCatchUp(AEPPostProcessor.Classes.ProcessData processData, bool rdo)
+        {
+            Profile profile = Profiles.Load().List.First(p => processData.CatchUpSettings.ProfileIDs.Contains(p.Id));
+            profile.PostProcessing.Active = true;
+            profile.PostProcessing.LimitTimeSpan = processData.CatchUpSettings.LimitPeriod;
+            profile.PostProcessing.DateFrom = processData.CatchUpSettings.DateFrom;
+            profile.PostProcessing.DateTo = processData.CatchUpSettings.DateTo;
+            var type = typeof(AEPPostProcessor.Classes.ProcessData).Assembly.GetType(rdo ? "AEPPostProcessor.Classes.PostProcessorRDO" : "AEPPostProcessor.PostProcessorO", true);
+            type.GetMethod("ProcessItems").Invoke(Activator.CreateInstance(type, processData), new object[] { profile });
         }
 
         public static MimeMessage Mail(string subject, DateTime date, params (string name, byte[] data)[] attachments)

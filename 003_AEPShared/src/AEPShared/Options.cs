@@ -81,10 +81,5 @@ namespace AEPShared
             Processing = options.Processing ?? new OptionsProcessing();
             Filter = options.Filter ?? new OptionsFilter();
         }
-
-        public void Save()
-        {
-            new Serializer(AppData.GetAppDataPath(cFileName)).Save(this);
-        }
     }
 }

@@ -15,11 +15,6 @@ namespace AEPShared
             this.FullPath = "";
         }
 
-        public override Task.Types GetTaskType()
-        {
-            return Task.Types.SaveEmailContent;
-        }
-
         /// <summary>
         /// As for attachments, a second line appears only when execution failed, matched by
         /// GetStatusValues.
