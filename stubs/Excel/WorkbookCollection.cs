@@ -1,7 +1,6 @@
 // Stand-in for Microsoft Excel's interop library: the open workbooks of one Excel application.
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -16,17 +15,13 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Reads the file's sheets at once (see Workbook); a missing file throws as Excel does.
+        /// Reads the file's sheets at once (see Workbook); a missing file throws FileNotFoundException.
         /// </summary>
         public Workbook Open(string Filename, object UpdateLinks, object ReadOnly, object Format, object Password, object WriteResPassword,
             object IgnoreReadOnlyRecommended, object Origin, object Delimiter, object Editable, object Notify, object Converter,
             object AddToMru, object Local, object CorruptLoad)
         {
-            string path = Path.GetFullPath(Filename);
-            if (!File.Exists(path)) {
-                throw new FileNotFoundException("Excel could not find the file.", path);
-            }
-            var workbook = new Workbook(_application, this, path);
+            var workbook = new Workbook(_application, this, Filename);
             _open.Add(workbook);
             return workbook;
         }

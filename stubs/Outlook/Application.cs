@@ -47,12 +47,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public dynamic GetItemFromID(string EntryIDItem, object EntryIDStore = null)
         {
-            StoreMail mail = Store.FindById(EntryIDItem);
-            if (mail == null)
-            {
-                throw new System.Runtime.InteropServices.COMException("The message with this entry ID was not found: " + EntryIDItem);
-            }
-            return new MailItem(mail, Application);
+            return new MailItem(Store.GetById(EntryIDItem), Application);
         }
     }
 }

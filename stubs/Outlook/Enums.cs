@@ -9,9 +9,7 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAttachmentType
     {
         olByValue = 1,
-        olByReference = 4,
-        olEmbeddeditem = 5,
-        olOLE = 6
+        olEmbeddeditem = 5
     }
 
     public enum OlBodyFormat
@@ -30,9 +28,6 @@ namespace Microsoft.Office.Interop.Outlook
         olMSG = 3,
         olDoc = 4,
         olHTML = 5,
-        olVCard = 6,
-        olVCal = 7,
-        olICal = 8,
         olMSGUnicode = 9,
         olMHTML = 10
     }

@@ -36,25 +36,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    /// <summary>1-based, by position or by name.</summary>
-    public class Folders : IEnumerable
+    public class Folders : OneBasedList<MAPIFolder>
     {
-        private readonly List<Folder> _folders;
-
-        internal Folders(List<StoreFolder> folders, Application application)
+        internal Folders(List<StoreFolder> folders, Application application) : base(folders.Select(f => new Folder(f, application)))
         {
-            _folders = folders.Select(f => new Folder(f, application)).ToList();
-        }
-
-        public int Count => _folders.Count;
-
-        public MAPIFolder this[object Index] => Index is string name
-            ? _folders.FirstOrDefault(f => string.Equals(f.Name, name, System.StringComparison.OrdinalIgnoreCase))
-            : _folders[System.Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _folders.GetEnumerator();
         }
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for Microsoft Outlook's interop library: a mail item backed by one .eml file of the mail store.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MimeKit;
@@ -32,8 +31,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string SenderEmailAddress => Mail.SenderEmailAddress;
 
         public string SenderEmailType => "SMTP";
-
-        public AddressEntry Sender => Mail.Message.From.Mailboxes.Select(m => new AddressEntry(m)).FirstOrDefault();
 
         public string To
         {
@@ -68,7 +65,7 @@ namespace Microsoft.Office.Interop.Outlook
         public Attachments Attachments => new Attachments(Mail.Attachments());
 
         /// <summary>PR_TRANSPORT_MESSAGE_HEADERS and PR_SENDER_SMTP_ADDRESS.</summary>
-        public PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == StoreMail.HeadersTag ? Mail.HeaderText : tag == StoreMail.SenderSmtpTag ? Mail.SenderEmailAddress : null);
+        public PropertyAccessor PropertyAccessor => new PropertyAccessor(Mail.ReadProperty);
 
         /// <summary>Moves the mail's file into the folder; gives the moved item.</summary>
         public object Move(MAPIFolder DestFldr)
@@ -92,11 +89,11 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class AddressEntry
+    public class Recipient
     {
-        internal AddressEntry(MailboxAddress address)
+        internal Recipient(MailboxAddress address)
         {
-            Name = string.IsNullOrEmpty(address.Name) ? address.Address : address.Name;
+            Name = StoreMail.DisplayName(address);
             Address = address.Address;
         }
 
@@ -104,43 +101,15 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string Address { get; }
 
-        public string Type => "SMTP";
-    }
-
-    public class Recipient
-    {
-        internal Recipient(MailboxAddress address)
-        {
-            AddressEntry = new AddressEntry(address);
-        }
-
-        public AddressEntry AddressEntry { get; }
-
-        public string Name => AddressEntry.Name;
-
-        public string Address => AddressEntry.Address;
-
         /// <summary>PR_SMTP_ADDRESS.</summary>
         public PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == StoreMail.SmtpAddressTag ? Address : null);
     }
 
-    /// <summary>To, Cc and Bcc; 1-based.</summary>
-    public class Recipients : IEnumerable
+    /// <summary>To, Cc and Bcc.</summary>
+    public class Recipients : OneBasedList<Recipient>
     {
-        private readonly List<Recipient> _recipients;
-
-        internal Recipients(List<MailboxAddress> addresses)
+        internal Recipients(List<MailboxAddress> addresses) : base(addresses.Select(a => new Recipient(a)))
         {
-            _recipients = addresses.Select(a => new Recipient(a)).ToList();
-        }
-
-        public int Count => _recipients.Count;
-
-        public Recipient this[object Index] => _recipients[System.Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _recipients.GetEnumerator();
         }
     }
 
@@ -173,23 +142,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    /// <summary>1-based.</summary>
-    public class Attachments : IEnumerable
+    public class Attachments : OneBasedList<Attachment>
     {
-        private readonly List<Attachment> _attachments;
-
-        internal Attachments(List<StoreAttachment> parts)
+        internal Attachments(List<StoreAttachment> parts) : base(parts.Select(p => new Attachment(p)))
         {
-            _attachments = parts.Select(p => new Attachment(p)).ToList();
-        }
-
-        public int Count => _attachments.Count;
-
-        public Attachment this[object Index] => _attachments[System.Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _attachments.GetEnumerator();
         }
     }
 
@@ -205,8 +161,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public dynamic GetProperty(string SchemaName)
         {
-            string tag = SchemaName.Substring(SchemaName.LastIndexOf('/') + 1);
-            object value = _read(tag.ToUpperInvariant().Replace("0X", "0x"));
+            object value = _read(StoreMail.PropertyTag(SchemaName));
             if (value == null)
             {
                 throw new System.Runtime.InteropServices.COMException("The property \"" + SchemaName + "\" is unknown or cannot be found.");

@@ -1,11 +1,13 @@
 // Stand-in for Outlook's message store: a folder tree of .eml files under the folder named by AEP_MAILSTORE (top folders are stores); the S/MIME key is "smime.pfx" (no password) in that folder.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using MimeKit;
 
 [assembly: InternalsVisibleTo("Redemption")]
@@ -63,7 +65,8 @@ namespace OutlookStandIn
             return folder;
         }
 
-        public StoreMail FindById(string entryId)
+        /// <summary>Throws as Outlook does when no message has the entry ID.</summary>
+        public StoreMail GetById(string entryId)
         {
             foreach (string file in Directory.EnumerateFiles(Root, "*.eml", SearchOption.AllDirectories))
             {
@@ -78,24 +81,7 @@ namespace OutlookStandIn
                     return mail;
                 }
             }
-            return null;
-        }
-
-        public StoreFolder FolderOfFile(string file)
-        {
-            string dir = Path.GetDirectoryName(Path.GetFullPath(file));
-            var chain = new List<string>();
-            while (dir != null && !string.Equals(dir.TrimEnd(Path.DirectorySeparatorChar), Root.TrimEnd(Path.DirectorySeparatorChar), StringComparison.Ordinal))
-            {
-                chain.Insert(0, dir);
-                dir = Path.GetDirectoryName(dir);
-            }
-            StoreFolder folder = null;
-            foreach (string d in chain)
-            {
-                folder = new StoreFolder(this, d, folder);
-            }
-            return folder;
+            throw new System.Runtime.InteropServices.COMException("The message with this entry ID was not found: " + entryId);
         }
 
         /// <summary>The store that receives sent mail: the first store.</summary>
@@ -154,7 +140,6 @@ namespace OutlookStandIn
         public string FilePath { get; private set; }
         public StoreSession Session { get; }
 
-        private int _bodyFormat;
         private bool _unread;
 
         public StoreMail(MimeMessage message, string filePath, StoreSession session)
@@ -162,7 +147,7 @@ namespace OutlookStandIn
             Message = message;
             FilePath = filePath;
             Session = session;
-            _bodyFormat = message.HtmlBody != null ? 2 : 1;
+            BodyFormat = message.HtmlBody != null ? 2 : 1;
             string unread = message.Headers[UnreadHeader];
             _unread = filePath != null && unread != "0";
         }
@@ -198,12 +183,16 @@ namespace OutlookStandIn
             }
         }
 
-        public StoreFolder Folder => FilePath == null ? null : Session?.FolderOfFile(FilePath);
-
         public string Subject
         {
             get => Message.Subject ?? "";
             set => Message.Subject = value;
+        }
+
+        /// <summary>The name, or the address when the name is empty.</summary>
+        public static string DisplayName(MailboxAddress address)
+        {
+            return string.IsNullOrEmpty(address.Name) ? address.Address : address.Name;
         }
 
         public string SenderName
@@ -211,7 +200,7 @@ namespace OutlookStandIn
             get
             {
                 var sender = Message.From.Mailboxes.FirstOrDefault();
-                return sender == null ? "" : (string.IsNullOrEmpty(sender.Name) ? sender.Address : sender.Name);
+                return sender == null ? "" : DisplayName(sender);
             }
         }
 
@@ -221,7 +210,7 @@ namespace OutlookStandIn
 
         public string To
         {
-            get => string.Join("; ", Message.To.Mailboxes.Select(m => string.IsNullOrEmpty(m.Name) ? m.Address : m.Name));
+            get => string.Join("; ", Message.To.Mailboxes.Select(DisplayName));
             set
             {
                 Message.To.Clear();
@@ -249,11 +238,7 @@ namespace OutlookStandIn
         public bool IsEncrypted => Message.Body is MimeKit.Cryptography.ApplicationPkcs7Mime p7 && (p7.SecureMimeType == MimeKit.Cryptography.SecureMimeType.EnvelopedData || p7.SecureMimeType == MimeKit.Cryptography.SecureMimeType.AuthEnvelopedData);
 
         /// <summary>OlBodyFormat values: 1 plain, 2 HTML, 3 rich text.</summary>
-        public int BodyFormat
-        {
-            get => _bodyFormat;
-            set => _bodyFormat = value;
-        }
+        public int BodyFormat { get; set; }
 
         public string Body
         {
@@ -266,11 +251,11 @@ namespace OutlookStandIn
                     builder.Attachments.Add(attachment);
                 }
                 Message.Body = builder.ToMessageBody();
-                _bodyFormat = 1;
+                BodyFormat = 1;
             }
         }
 
-        public string HTMLBody => _bodyFormat == 2 && Message.HtmlBody != null ? Message.HtmlBody : TextToHtml(Body);
+        public string HTMLBody => BodyFormat == 2 && Message.HtmlBody != null ? Message.HtmlBody : TextToHtml(Body);
 
         public string HeaderText
         {
@@ -282,6 +267,18 @@ namespace OutlookStandIn
                     return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
+        }
+
+        /// <summary>The "0x…" tag that ends a "…/proptag/0x…" name.</summary>
+        public static string PropertyTag(string schemaName)
+        {
+            return schemaName.Substring(schemaName.LastIndexOf('/') + 1).ToUpperInvariant().Replace("0X", "0x");
+        }
+
+        /// <summary>PR_TRANSPORT_MESSAGE_HEADERS and PR_SENDER_SMTP_ADDRESS; null for other tags.</summary>
+        public object ReadProperty(string tag)
+        {
+            return tag == HeadersTag ? HeaderText : tag == SenderSmtpTag ? SenderEmailAddress : null;
         }
 
         public bool UnRead
@@ -459,9 +456,9 @@ namespace OutlookStandIn
             {
                 return null;
             }
-            string text = System.Text.RegularExpressions.Regex.Replace(html, @"<(style|script|head)[^>]*>.*?</\1>", "", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            text = System.Text.RegularExpressions.Regex.Replace(text, @"<br\s*/?>|</p>|</div>|</tr>|</h\d>", "\r\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", "");
+            string text = Regex.Replace(html, @"<(style|script|head)[^>]*>.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<br\s*/?>|</p>|</div>|</tr>|</h\d>", "\r\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, "<[^>]*>", "");
             return System.Net.WebUtility.HtmlDecode(text).Trim();
         }
 
@@ -573,13 +570,13 @@ namespace OutlookStandIn
     /// <summary>The two filter forms the programs write for Items.Restrict, and Sort by ReceivedTime.</summary>
     internal static class ItemFilter
     {
-        private static readonly System.Text.RegularExpressions.Regex ClassClause = new System.Text.RegularExpressions.Regex(@"0x001a001e""?\s*(=|Like)\s*'([^']*)'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-        private static readonly System.Text.RegularExpressions.Regex TimeClause = new System.Text.RegularExpressions.Regex(@"\[?ReceivedTime\]?\s*(>=|<=|<>|>|<|=)\s*'(\d{4})-(\d{1,2})-(\d{1,2})(?:\s+(\d{1,2}):(\d{2})(?::(\d{2}))?)?'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        private static readonly Regex ClassClause = new Regex(@"0x001a001e""?\s*(=|Like)\s*'([^']*)'", RegexOptions.IgnoreCase);
+        private static readonly Regex TimeClause = new Regex(@"\[?ReceivedTime\]?\s*(>=|<=|<>|>|<|=)\s*'(\d{4})-(\d{1,2})-(\d{1,2})(?:\s+(\d{1,2}):(\d{2})(?::(\d{2}))?)?'", RegexOptions.IgnoreCase);
 
         public static List<StoreMail> Restrict(List<StoreMail> mails, string filter)
         {
-            var classClauses = ClassClause.Matches(filter ?? "").Cast<System.Text.RegularExpressions.Match>().ToList();
-            var timeClauses = TimeClause.Matches(filter ?? "").Cast<System.Text.RegularExpressions.Match>().ToList();
+            var classClauses = ClassClause.Matches(filter ?? "").Cast<Match>().ToList();
+            var timeClauses = TimeClause.Matches(filter ?? "").Cast<Match>().ToList();
             if (classClauses.Count == 0 && timeClauses.Count == 0)
             {
                 throw new ArgumentException("Cannot parse the condition: " + filter);
@@ -588,20 +585,20 @@ namespace OutlookStandIn
                                     && timeClauses.All(c => TimeMatches(m.ReceivedTime, c))).ToList();
         }
 
-        private static bool ClassMatches(string messageClass, System.Text.RegularExpressions.Match clause)
+        private static bool ClassMatches(string messageClass, Match clause)
         {
             string value = clause.Groups[2].Value;
             if (clause.Groups[1].Value == "=")
             {
                 return string.Equals(messageClass, value, StringComparison.OrdinalIgnoreCase);
             }
-            string pattern = "^" + System.Text.RegularExpressions.Regex.Escape(value).Replace("%", ".*") + "$";
-            return System.Text.RegularExpressions.Regex.IsMatch(messageClass, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string pattern = "^" + Regex.Escape(value).Replace("%", ".*") + "$";
+            return Regex.IsMatch(messageClass, pattern, RegexOptions.IgnoreCase);
         }
 
-        private static bool TimeMatches(DateTime received, System.Text.RegularExpressions.Match clause)
+        private static bool TimeMatches(DateTime received, Match clause)
         {
-            System.Text.RegularExpressions.GroupCollection g = clause.Groups;
+            GroupCollection g = clause.Groups;
             var bound = new DateTime(int.Parse(g[2].Value), int.Parse(g[3].Value), int.Parse(g[4].Value),
                 g[5].Success ? int.Parse(g[5].Value) : 0, g[6].Success ? int.Parse(g[6].Value) : 0, g[7].Success ? int.Parse(g[7].Value) : 0);
             int compare = received.CompareTo(bound);
@@ -625,6 +622,26 @@ namespace OutlookStandIn
             List<StoreMail> sorted = (descending ? mails.OrderByDescending(m => m.ReceivedTime) : mails.OrderBy(m => m.ReceivedTime)).ToList();
             mails.Clear();
             mails.AddRange(sorted);
+        }
+    }
+
+    /// <summary>The 1-based collections of both stand-ins (folders, recipients, attachments).</summary>
+    public abstract class OneBasedList<T> : IEnumerable
+    {
+        private readonly List<T> _items;
+
+        internal OneBasedList(IEnumerable<T> items)
+        {
+            _items = items.ToList();
+        }
+
+        public int Count => _items.Count;
+
+        public T this[object Index] => _items[Convert.ToInt32(Index) - 1];
+
+        public IEnumerator GetEnumerator()
+        {
+            return _items.GetEnumerator();
         }
     }
 }

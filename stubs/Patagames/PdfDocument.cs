@@ -6,10 +6,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
+using PdfWriter;
 
 namespace Patagames.Pdf.Net
 {
-    public class PdfDocument : IDisposable
+    public class PdfDocument
     {
         private static readonly Regex PageType = new Regex(@"/Type\s*/Page(?![A-Za-z])");
 
@@ -57,10 +58,6 @@ namespace Patagames.Pdf.Net
             return new PdfDocument(new PdfPageCollection(pages)) {
                 Monospace = s.Contains("/BaseFont /Courier") && !Regex.IsMatch(s, @"/BaseFont\s*/(?!Courier)"),
             };
-        }
-
-        public void Dispose()
-        {
         }
 
         private static PdfPageInfo ReadPage(string s, string dict)
@@ -188,7 +185,6 @@ namespace Patagames.Pdf.Net
         /// </summary>
         private static string ReadString(string content, ref int i)
         {
-            const string high = "\u20ac\0\u201a\u0192\u201e\u2026\u2020\u2021\u02c6\u2030\u0160\u2039\u0152\0\u017d\0\0\u2018\u2019\u201c\u201d\u2022\u2013\u2014\u02dc\u2122\u0161\u203a\u0153\0\u017e\u0178";
             var sb = new StringBuilder("(");
             int depth = 0;
             for (i++; i < content.Length; i++) {
@@ -209,7 +205,7 @@ namespace Patagames.Pdf.Net
                 } else if (c == ')') {
                     if (depth-- == 0) { i++; break; }
                 }
-                sb.Append(c >= 0x80 && c < 0xA0 && high[c - 0x80] != '\0' ? high[c - 0x80] : c);
+                sb.Append(c <= 0xFF ? WinAnsi.ToChar((byte)c) : c);
             }
             return sb.ToString();
         }

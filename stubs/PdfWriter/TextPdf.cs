@@ -23,11 +23,6 @@ namespace PdfWriter
         public bool Italic;
         public bool Monospace;
 
-        public PageLayout Clone()
-        {
-            return (PageLayout)MemberwiseClone();
-        }
-
         internal string FontName
         {
             get

@@ -24,11 +24,10 @@ namespace Microsoft.Office.Interop.PowerPoint
         public PpAlertLevel DisplayAlerts { get; set; }
 
         /// <summary>
-        /// Closes every presentation still open.
+        /// Nothing to end: the stand-in holds no process, and its presentations keep no file open.
         /// </summary>
         public void Quit()
         {
-            _presentations.CloseAll();
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Microsoft PowerPoint's interop library: a presentation holding the text of each slide of the file opened.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Office.Core;
 using PdfWriter;
@@ -10,14 +9,12 @@ namespace Microsoft.Office.Interop.PowerPoint
 {
     public class Presentation
     {
-        private readonly Presentations _presentations;
         private readonly List<string> _slides;
         private readonly float[] _slideSize;
 
-        internal Presentation(Application application, Presentations presentations, string path)
+        internal Presentation(Application application, string path)
         {
             Application = application;
-            _presentations = presentations;
             _slides = TextExtract.ReadSlides(path, out _slideSize);
         }
 
@@ -51,7 +48,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Close()
         {
-            _presentations.Remove(this);
         }
     }
 

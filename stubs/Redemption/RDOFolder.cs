@@ -36,25 +36,10 @@ namespace Redemption
         }
     }
 
-    /// <summary>1-based, by position or by name.</summary>
-    public class RDOFolders : IEnumerable
+    public class RDOFolders : OneBasedList<RDOFolder>
     {
-        private readonly List<RDOFolder> _folders;
-
-        internal RDOFolders(List<StoreFolder> folders, RDOSession session)
+        internal RDOFolders(List<StoreFolder> folders, RDOSession session) : base(folders.Select(f => new RDOFolder2(f, session)))
         {
-            _folders = folders.Select(f => (RDOFolder)new RDOFolder2(f, session)).ToList();
-        }
-
-        public int Count => _folders.Count;
-
-        public RDOFolder this[object Index] => Index is string name
-            ? _folders.FirstOrDefault(f => string.Equals(f.Name, name, System.StringComparison.OrdinalIgnoreCase))
-            : _folders[System.Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _folders.GetEnumerator();
         }
     }
 

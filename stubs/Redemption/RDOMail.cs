@@ -1,6 +1,5 @@
 // Stand-in for the Redemption library: a mail backed by one .eml file of the mail store; S/MIME enveloped mails are RDOEncryptedMessage.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MimeKit;
@@ -49,7 +48,7 @@ namespace Redemption
         public bool UnRead => Mail.UnRead;
 
         /// <summary>PR_TRANSPORT_MESSAGE_HEADERS and PR_SENDER_SMTP_ADDRESS.</summary>
-        public RDOFields Fields => new RDOFields(tag => tag == StoreMail.HeadersTag ? Mail.HeaderText : tag == StoreMail.SenderSmtpTag ? Mail.SenderEmailAddress : null);
+        public RDOFields Fields => new RDOFields(Mail.ReadProperty);
 
         public RDOAttachments Attachments => new RDOAttachments(Mail.Attachments(), Session);
 
@@ -105,8 +104,7 @@ namespace Redemption
         {
             get
             {
-                string tag = PropTag is string name ? name.Substring(name.LastIndexOf('/') + 1) : "0x" + Convert.ToInt32(PropTag).ToString("X8");
-                return _read(tag.ToUpperInvariant().Replace("0X", "0x"));
+                return _read(PropTag is string name ? StoreMail.PropertyTag(name) : "0x" + Convert.ToInt32(PropTag).ToString("X8"));
             }
         }
     }
@@ -115,7 +113,7 @@ namespace Redemption
     {
         internal RDORecipient(MailboxAddress address)
         {
-            Name = string.IsNullOrEmpty(address.Name) ? address.Address : address.Name;
+            Name = StoreMail.DisplayName(address);
             Address = address.Address;
         }
 
@@ -127,23 +125,11 @@ namespace Redemption
         public RDOFields Fields => new RDOFields(tag => tag == StoreMail.SmtpAddressTag ? Address : null);
     }
 
-    /// <summary>To, Cc and Bcc; 1-based.</summary>
-    public class RDORecipients : IEnumerable
+    /// <summary>To, Cc and Bcc.</summary>
+    public class RDORecipients : OneBasedList<RDORecipient>
     {
-        private readonly List<RDORecipient> _recipients;
-
-        internal RDORecipients(List<MailboxAddress> addresses)
+        internal RDORecipients(List<MailboxAddress> addresses) : base(addresses.Select(a => new RDORecipient(a)))
         {
-            _recipients = addresses.Select(a => new RDORecipient(a)).ToList();
-        }
-
-        public int Count => _recipients.Count;
-
-        public RDORecipient this[object Index] => _recipients[Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _recipients.GetEnumerator();
         }
     }
 
@@ -191,23 +177,10 @@ namespace Redemption
         }
     }
 
-    /// <summary>1-based.</summary>
-    public class RDOAttachments : IEnumerable
+    public class RDOAttachments : OneBasedList<RDOAttachment>
     {
-        private readonly List<RDOAttachment> _attachments;
-
-        internal RDOAttachments(List<StoreAttachment> parts, RDOSession session)
+        internal RDOAttachments(List<StoreAttachment> parts, RDOSession session) : base(parts.Select(p => new RDOAttachment(p, session)))
         {
-            _attachments = parts.Select(p => new RDOAttachment(p, session)).ToList();
-        }
-
-        public int Count => _attachments.Count;
-
-        public RDOAttachment this[object Index] => _attachments[Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator()
-        {
-            return _attachments.GetEnumerator();
         }
     }
 }

@@ -34,12 +34,7 @@ namespace Redemption
 
         public RDOMail GetMessageFromID(string EntryIDMessage, object EntryIDStore = null, object Flags = null)
         {
-            StoreMail mail = Store.FindById(EntryIDMessage);
-            if (mail == null)
-            {
-                throw new System.Runtime.InteropServices.COMException("The message with this entry ID was not found: " + EntryIDMessage);
-            }
-            return RDOMail.Wrap(mail, this);
+            return RDOMail.Wrap(Store.GetById(EntryIDMessage), this);
         }
 
         /// <summary>Reads back a MIME message that SaveAs wrote; the file is not part of the store.</summary>

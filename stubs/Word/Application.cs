@@ -33,11 +33,10 @@ namespace Microsoft.Office.Interop.Word
         }
 
         /// <summary>
-        /// Closes every document still open, without saving.
+        /// Nothing to end: the stand-in holds no process, and its documents keep no file open.
         /// </summary>
         public void Quit()
         {
-            _documents.CloseAll();
         }
     }
 }

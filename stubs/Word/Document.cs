@@ -7,13 +7,11 @@ namespace Microsoft.Office.Interop.Word
 {
     public class Document
     {
-        private readonly Documents _documents;
         private readonly PageSetup _pageSetup = new PageSetup();
         private readonly Font _font = new Font();
 
-        internal Document(Documents documents, string path)
+        internal Document(string path)
         {
-            _documents = documents;
             Text = TextExtract.ReadDocument(path);
         }
 
@@ -61,13 +59,12 @@ namespace Microsoft.Office.Interop.Word
             layout.Bold = _font.Bold != 0;
             layout.Italic = _font.Italic != 0;
             string name = (_font.Name ?? "").ToLowerInvariant();
-            layout.Monospace = name.Contains("courier") || name.Contains("consol") || name.Contains("mono") || name.Contains("lucida console");
+            layout.Monospace = name.Contains("courier") || name.Contains("consol") || name.Contains("mono");
             TextPdf.Write(Path.GetFullPath(OutputFileName), TextPdf.Flow(Text, layout));
         }
 
         public void Close(object SaveChanges = null, object OriginalFormat = null, object RouteDocument = null)
         {
-            _documents.Remove(this);
         }
     }
 }

@@ -88,6 +88,33 @@ namespace AEPShared {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Anhänge speichern.
+        /// </summary>
+        public static string AnhängeSpeichern {
+            get {
+                return ResourceManager.GetString("AnhängeSpeichern", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to E-Mail speichern.
+        /// </summary>
+        public static string EmailSpeichern {
+            get {
+                return ResourceManager.GetString("EmailSpeichern", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drucken.
+        /// </summary>
+        public static string Drucken {
+            get {
+                return ResourceManager.GetString("Drucken", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Aufgabe.
         /// </summary>
         public static string Aufgabe {

@@ -17,11 +17,11 @@ namespace AEPShared
             switch (type)
             {
                 case Types.SaveAttachments:
-                    return "Anhänge speichern";
+                    return SharedGlobalStrings.AnhängeSpeichern;
                 case Types.SaveEmailContent:
-                    return "E-Mail speichern";
+                    return SharedGlobalStrings.EmailSpeichern;
                 case Types.Print:
-                    return "Drucken";
+                    return SharedGlobalStrings.Drucken;
                 default:
                     return "";
             }

@@ -62,8 +62,7 @@ namespace AEPHost
 
         private static int RunProcessor()
         {
-            var receivedItems = ReceivedItems.Load(false);
-            receivedItems.Items = GetReceivedItems();
+            var receivedItems = new ReceivedItems { Items = GetReceivedItems() };
             receivedItems.Save();
             Console.WriteLine($"{receivedItems.Items.Count} mail(s) saved as received items");
 
@@ -216,14 +215,7 @@ namespace AEPHost
         private static void StopHelper(Thread helper)
         {
             _mutex.ReleaseMutex();
-            if (!helper.Join(TimeSpan.FromSeconds(30)))
-            {
-                Console.WriteLine("Helper did not end within 30 s");
-            }
-            else
-            {
-                Console.WriteLine("Helper ended");
-            }
+            Console.WriteLine(helper.Join(TimeSpan.FromSeconds(30)) ? "Helper ended" : "Helper did not end within 30 s");
         }
 
         /// <summary>
