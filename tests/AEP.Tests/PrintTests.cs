@@ -66,7 +66,8 @@ namespace AEP.Tests
 
         /// <summary>
         /// Each kind takes its own branch: PDF directly, the Word, Excel and PowerPoint kinds
-        /// through their application, anything else as plain text through Word.
+        /// through their application, images through a PrintDocument, anything else as plain text
+        /// through Word.
         /// </summary>
         [Theory]
         [InlineData(".pdf", 3)]
@@ -82,6 +83,7 @@ namespace AEP.Tests
         [InlineData(".pptx", 3)]
         [InlineData(".odp", 3)]
         [InlineData(".txt", 1)]
+        [InlineData(".png", 1)]
         public void PrintAttachment_EachKindPrintsItsPages(string extension, int pages)
         {
             using (var t = NewStore())
@@ -220,7 +222,7 @@ namespace AEP.Tests
 
         /// <summary>
         /// A small file of the kind: three pages (PDF), two sheets (.xlsx/.ods), three slides
-        /// (.pptx/.odp), one text for the others.
+        /// (.pptx/.odp), an image (.png), one text for the others.
         /// </summary>
         private static byte[] Attachment(string extension)
         {
@@ -261,6 +263,13 @@ namespace AEP.Tests
                 case ".odp":
                     string slides = string.Concat(Enumerable.Range(1, 3).Select(i => $"<draw:page><text:p>Slide {i}</text:p></draw:page>"));
                     return Zip(("content.xml", $"<office:document-content {odf}><office:body><office:presentation>{slides}</office:presentation></office:body></office:document-content>"));
+                case ".png":
+                    using (var image = new System.Drawing.Bitmap(200, 100))
+                    using (var stream = new MemoryStream())
+                    {
+                        image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                        return stream.ToArray();
+                    }
                 default:
                     return Encoding.UTF8.GetBytes("Printed as plain text\nsecond line\n");
             }

@@ -79,7 +79,7 @@ namespace AEPShared
             // released before returning.
             OutlookHelper.Collect();
             // True only if the chosen print path set Success; an exception caught inside
-            // PrintMessage leaves the status that was set before.
+            // PrintMessage or PrintAttachment sets Error.
             return taskData.ProcessStatus == TaskData.TaskProcessStatus.Success;
         }
 
