@@ -132,8 +132,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         public OlAttachmentType Type => Part.IsEmbedded ? OlAttachmentType.olEmbeddeditem : OlAttachmentType.olByValue;
 
-        /// <summary>PR_ATTACH_CONTENT_ID ("" when none) and PR_ATTACH_DATA_BIN (byte[]).</summary>
-        public PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == "0x3712001E" ? Part.ContentId : tag == "0x37010102" ? (object)Part.Data : null);
+        /// <summary>PR_ATTACH_CONTENT_ID (missing, so the read throws, when none) and PR_ATTACH_DATA_BIN (byte[]).</summary>
+        public PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == "0x3712001E" ? (Part.ContentId.Length > 0 ? Part.ContentId : null) : tag == "0x37010102" ? (object)Part.Data : null);
 
         /// <summary>An embedded message is saved as its MIME bytes, which CreateItemFromTemplate reads.</summary>
         public void SaveAsFile(string Path)

@@ -10,7 +10,7 @@ using PdfWriter;
 
 namespace Patagames.Pdf.Net
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         private static readonly Regex PageType = new Regex(@"/Type\s*/Page(?![A-Za-z])");
 
@@ -20,6 +20,11 @@ namespace Patagames.Pdf.Net
         }
 
         public PdfPageCollection Pages { get; private set; }
+
+        /// <summary>Holds nothing open: Load reads the file whole.</summary>
+        public void Dispose()
+        {
+        }
 
         /// <summary>
         /// True when the file's only standard font is Courier (plain text printed monospaced).

@@ -404,13 +404,20 @@ namespace AEP.Tests
                 DateTime start = DateTime.Now;
                 string file = t.AddMail("Mailbox/Inbox", TestFolder.Mail("Order 25", DateTime.Now.AddMinutes(-5), ("a.pdf", new byte[] { 1 })));
                 Profile profile = AddProfile(t, AEPShared.Task.Types.SaveAttachments);
+                Receive(DateTime.Now);
+                // Handled after the order and not found in this pass: it must not be marked as known.
+                var receivedItems = ReceivedItems.Load(false);
+                receivedItems.Items.Add(new ReceivedItem { Id = "0000MISSING", FolderPath = Inbox, ReceivedDate = DateTime.Now, DetectedDate = DateTime.Now });
+                receivedItems.Save();
 
-                Run();
+                RunReceived();
                 Run();
 
                 Assert.Single(Directory.GetFiles(Out(t)));
                 string entryId = ReceivedItems.Load(false).Items.Single().Id;
-                Assert.Equal(KnownItems.ProcessStates.ProcessedRegularly, KnownItems.Load().Folders[Inbox].Single(k => k.Key == entryId).Value);
+                var known = Assert.Single(KnownItems.Load().Folders[Inbox]);
+                Assert.Equal(entryId, known.Key);
+                Assert.Equal(KnownItems.ProcessStates.ProcessedRegularly, known.Value);
                 ProcessedItem processed = ProcessedItems.Load(false, ProcessedItem.ItemProcessType.Regular).Items.Single();
                 Assert.Equal("Order 25", processed.Subject);
                 Assert.True(ProfileStatusses.Load().Dict[profile.Id].LastApplicationTime >= start);

@@ -39,6 +39,7 @@ namespace AEP.Tests
         [InlineData("<FileNamePartL{7}>", true, "pdf")]
         [InlineData("<FileNamePartL{,6}>", true, "report")]
         [InlineData("<FileNamePartL{6,10}>", true, ".pdf")]
+        [InlineData("<FileNamePartL{20}>.pdf", true, ".pdf")]
         [InlineData("<FileNamePartL>", true, "report.pdf")]
         [InlineData("<FileNamePartR{4}>", true, ".pdf")]
         [InlineData("<FileNamePartR{,3}>", true, "pdf")]
@@ -124,7 +125,8 @@ namespace AEP.Tests
             using (var t = new TestFolder())
             {
                 Outlook.MailItem mail = StoreMail(t);
-                var filter = new Filter();
+                // A null filter text places no restriction, beside a set one as well.
+                var filter = new Filter { Sender = null };
                 typeof(Filter).GetProperty(property).SetValue(filter, filterText);
 
                 Assert.Equal(expected, filter.IsValidMail(mail));

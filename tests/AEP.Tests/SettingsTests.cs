@@ -23,6 +23,10 @@ namespace AEP.Tests
                 profiles.Add(new Profile() { Name = "Alpha" });
                 profiles.List[0].TaskPrint.AttachmentPrintSettings.PageRange.Pages = "2-3";
                 profiles.Save();
+                // Saved to a chosen file, e.g. the centrally managed one, the profiles land there.
+                string chosenFile = Path.Combine(t.Root, "central.json");
+                profiles.Save(chosenFile);
+                Assert.Contains("\"Alpha\"", File.ReadAllText(chosenFile));
 
                 Options.Instance.Processing.PauseInMs = 4321;
                 new Serializer(AppData.GetAppDataPath(Options.cFileName)).Save(Options.Instance);

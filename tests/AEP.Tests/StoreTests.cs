@@ -42,16 +42,21 @@ namespace AEP.Tests
                 }
                 var profile = NewProfile(t);
                 profile.FolderManager.IncludingSubFolders = includingSubFolders;
+                // A later profile's folder with subfolders leaves the inbox's setting as it is.
+                var archive = NewProfile(t);
+                archive.FolderManager.CheckedFoldersList[0] = @"\\Mailbox\Archive";
+                var profiles = new List<Profile> { profile, archive };
                 var (app, session) = Sessions();
 
-                var pathsO = SubFolderHelper.GetFolderPathsO(app.GetNamespace("MAPI"), new List<Profile> { profile });
-                var pathsRDO = SubFolderHelper.GetFolderPathsRDO(session, new List<Profile> { profile });
+                var pathsO = SubFolderHelper.GetFolderPathsO(app.GetNamespace("MAPI"), profiles);
+                var pathsRDO = SubFolderHelper.GetFolderPathsRDO(session, profiles);
 
                 var expected = includingSubFolders
-                    ? new[] { Inbox, Inbox + @"\Bills", Inbox + @"\Bills\2026", Inbox + @"\Offers" }
-                    : new[] { Inbox };
+                    ? new[] { @"\\Mailbox\Archive", Inbox, Inbox + @"\Bills", Inbox + @"\Bills\2026", Inbox + @"\Offers" }
+                    : new[] { @"\\Mailbox\Archive", Inbox };
                 Assert.Equal(expected, pathsO.OrderBy(p => p, StringComparer.Ordinal));
                 Assert.Equal(expected, pathsRDO.OrderBy(p => p, StringComparer.Ordinal));
+                Assert.False(File.Exists(AppData.GetAppDataPath(ErrorLog.cFileName)));
             }
         }
 

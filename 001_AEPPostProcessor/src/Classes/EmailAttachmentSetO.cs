@@ -32,8 +32,9 @@ namespace AEPPostProcessor.Classes
                     if (attachment != null && attachment.Size > 0 && attachment.Type == OlAttachmentType.olByValue)
                     {
                         // Reads the attachment's content ID, the value an HTML body uses to
-                        // reference an inline image.
-                        object attachmentID = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                        // reference an inline image; an attachment without one throws on the read.
+                        object attachmentID = "";
+                        try { attachmentID = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"); } catch (System.Exception) { }
                         if (!string.IsNullOrWhiteSpace(attachmentID.ToString()))
                         {
                             // An attachment whose content ID appears as a cid: reference in the

@@ -43,15 +43,19 @@ namespace AEPPostProcessor.Classes
                     {
                         OutlookHelper.Collect();
                         string path = _embeddedMailPaths[index];
-                        // A path that fails to load is still removed below, so a bad file cannot
-                        // make the loop run forever.
+                        // A path that fails to load is logged, its file deleted, and still removed
+                        // below, so a bad file cannot make the loop run forever.
                         try
                         {
                             RDOMail embeddedEmail = email.Session.GetMessageFromMsgFile(path);
                             ReadFromEmail(embeddedEmail, EmailAttachmentSetRDO.EmbeddingTypes.Embedded);
                             File.Delete(path);
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                            try { File.Delete(path); } catch { }
+                        }
                         _embeddedMailPaths.RemoveAt(index);
                     }
                 }
@@ -94,10 +98,9 @@ namespace AEPPostProcessor.Classes
                                     // than recursed into directly.
                                     if(this.isEncrypted)
                                     {
-                                        // GetTempFileName creates an empty file, and that file is
-                                        // left in place; the message is saved under the same name
-                                        // with the attachment's extension added.
-                                        string filePath = Path.GetTempFileName() + Path.GetExtension(attachment.FileName);
+                                        // A unique name in the temp folder, with the attachment's
+                                        // extension added.
+                                        string filePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(attachment.FileName));
                                         attachedEmail.SaveAs(filePath);
                                         _embeddedMailPaths.Add(filePath);
                                     }

@@ -118,8 +118,7 @@ namespace AEPPostProcessor.Classes
     }
 
     /// <summary>
-    /// Quits the shared instance but keeps the reference, so a later call reuses it unless its
-    /// process id shows it has exited.
+    /// Quits the shared instance and drops the reference, so a later call starts a new one.
     /// </summary>
     public static void ExitWord()
     {
@@ -128,6 +127,7 @@ namespace AEPPostProcessor.Classes
         if (_word != null)
         {
           (_word as _Application).Quit();
+          _word = null;
         }
       }
       catch (Exception ex)

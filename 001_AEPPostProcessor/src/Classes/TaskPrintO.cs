@@ -160,16 +160,27 @@ namespace AEPPostProcessor.Classes
       {
         if (Options.Instance.Outlook.UseExtraThread)
         {
-          // The extra thread runs in STA for the COM calls; after 60 seconds the caller stops
-          // waiting and uses the result as it is at that point, false by default.
+          // The extra thread runs in STA for the COM calls; after 60 seconds it is aborted and the
+          // caller uses the result as it is at that point, false by default.
           var thread = new Thread(() =>
           {
-            result = Printer.Print(processedItem, taskData, allowNullAttachment);
+            try
+            {
+              result = Printer.Print(processedItem, taskData, allowNullAttachment);
+            }
+            catch (Exception ex)
+            {
+              ErrorLog.Instance.Add(new ErrorLogItem(ex));
+            }
           });
 
           thread.SetApartmentState(ApartmentState.STA);
           thread.Start();
-          thread.Join(60000);
+          if (!thread.Join(60000))
+          {
+            thread.Abort();
+            thread.Join();
+          }
         }
         else
         {

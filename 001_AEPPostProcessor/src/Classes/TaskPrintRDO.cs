@@ -160,18 +160,29 @@ namespace AEPPostProcessor.Classes
         if (Options.Instance.Outlook.UseExtraThread)
         {
           // The worker thread opens its own Redemption session on the shared MAPI object before
-          // printing; after 60 seconds the caller stops waiting and uses the result as it is at
+          // printing; after 60 seconds it is aborted and the caller uses the result as it is at
           // that point.
           var thread = new Thread(() =>
           {
-            var session = Redemption.RedemptionLoader.new_RDOSession();
-            session.MAPIOBJECT = _processData.Session.MAPIOBJECT;
-            result = Printer.Print(processedItem, taskData, allowNullAttachment);
+            try
+            {
+              var session = Redemption.RedemptionLoader.new_RDOSession();
+              session.MAPIOBJECT = _processData.Session.MAPIOBJECT;
+              result = Printer.Print(processedItem, taskData, allowNullAttachment);
+            }
+            catch (Exception ex)
+            {
+              ErrorLog.Instance.Add(new ErrorLogItem(ex));
+            }
           });
 
           thread.SetApartmentState(ApartmentState.STA);
           thread.Start();
-          thread.Join(60000);
+          if (!thread.Join(60000))
+          {
+            thread.Abort();
+            thread.Join();
+          }
         }
         else
         {

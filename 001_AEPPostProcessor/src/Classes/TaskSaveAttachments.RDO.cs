@@ -92,14 +92,25 @@ namespace AEPPostProcessor.Classes
 								// rather than the caller's.
 								var thread = new Thread(delegate ()
 								{
-									RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
-									saveResult = FileWriter.Save(processedItem, taskData, false);
+									try
+									{
+										RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
+										saveResult = FileWriter.Save(processedItem, taskData, false);
+									}
+									catch (Exception ex)
+									{
+										ErrorLog.Instance.Add(new ErrorLogItem(ex));
+									}
 								});
 								thread.SetApartmentState(ApartmentState.STA);
 								thread.Start();
-								// Waits at most 120000 ms, two minutes; if the thread is still
-								// running, saveResult stays false and the loop moves on.
-								thread.Join(120000);
+								// Waits at most 120000 ms, two minutes; a thread still running
+								// then is aborted, and saveResult stays false.
+								if (!thread.Join(120000))
+								{
+									thread.Abort();
+									thread.Join();
+								}
 							}
 							else
 							{

@@ -70,16 +70,27 @@ namespace AEPPostProcessor.Classes
               var result = false;
               if (Options.Instance.Outlook.UseExtraThread)
               {
-                // Saving runs in an STA thread; after 120 seconds the caller stops waiting and
+                // Saving runs in an STA thread; after 120 seconds it is aborted and the caller
                 // uses the result as it is at that point, false by default.
                 var thread = new Thread(() =>
                 {
-                  result = FileWriter.Save(processedItem, taskData, false);
+                  try
+                  {
+                    result = FileWriter.Save(processedItem, taskData, false);
+                  }
+                  catch (Exception ex)
+                  {
+                    ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                  }
                 });
 
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                thread.Join(120000);
+                if (!thread.Join(120000))
+                {
+                  thread.Abort();
+                  thread.Join();
+                }
               }
               else
               {

@@ -36,8 +36,9 @@ namespace AEPProcessor.Classes
                     if (attachment != null && attachment.Size > 0 && attachment.Type == OlAttachmentType.olByValue)
                     {
                         var pa = attachment.PropertyAccessor;
-                        // PR_ATTACH_CONTENT_ID
-                        var cid = pa.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+                        // PR_ATTACH_CONTENT_ID; an attachment without one throws on the read.
+                        object cid = "";
+                        try { cid = pa.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"); } catch (System.Exception) { }
                         // An attachment is kept only if it has no content id or the HTML body does
                         // not reference it as "cid:<id>". This leaves inline images out.
                         if (string.IsNullOrWhiteSpace(cid.ToString()) || !email.HTMLBody.Contains("cid:" + cid))

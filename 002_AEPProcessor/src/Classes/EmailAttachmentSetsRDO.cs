@@ -42,12 +42,14 @@ namespace AEPProcessor.Classes
                             ReadFromEmail(m, EmailAttachmentSetRDO.EmbeddingTypes.Embedded);
                             File.Delete(path);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            ErrorLog.Instance.Add(new ErrorLogItem(ex, ""));
+                            try { File.Delete(path); } catch { }
                         }
 
                         // The path is removed even when reading failed, so a bad file cannot loop
-                        // forever. Only a successful read deletes the file.
+                        // forever. A failed read is logged, and its file deleted as well.
                         _embeddedMailPaths.RemoveAt(i);
                     }
                 }
@@ -100,7 +102,7 @@ namespace AEPProcessor.Classes
                                         // Changed devrelopment concept: Embedded files are read with reader, which causes exceptions in encrypted emails
                                         // So we need to save embedded files and process them in a later step
 
-                                        string path = Path.GetTempFileName() + Path.GetExtension(attachment.FileName);
+                                        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(attachment.FileName));
                                         // A unique temp name keeps several deferred messages
                                         // apart. The attachment's extension is appended to that
                                         // name.

@@ -25,10 +25,6 @@ namespace AEPProcessor.Classes
         {
             try
             {
-                // This count is taken once, before the loop, so after the first item that adds a
-                // processed entry every later item also differs from it and is marked as known.
-                int count = _processData.ProcessedItems.Items.Count;
-
                 ProcessorO processorO = new ProcessorO(_processData);
                 ProcessorRDO processorRDO = new ProcessorRDO(_processData);
 
@@ -43,6 +39,10 @@ namespace AEPProcessor.Classes
                         // Items marked as known in an earlier run are skipped.
                         if (_processData.KnownItems.Contains(item.FolderPath, item.Id))
                             continue;
+
+                        // Taken for each item, so only an item that adds a processed entry is
+                        // marked as known.
+                        int count = _processData.ProcessedItems.Items.Count;
 
                         if (_processData.Session != null)
                         {

@@ -159,13 +159,24 @@ namespace AEPProcessor.Classes
                 {
                     Thread thread = new Thread(delegate()
                     {
-                        result = Printer.Print(processedItem, taskData, allowNullAttachment);
+                        try
+                        {
+                            result = Printer.Print(processedItem, taskData, allowNullAttachment);
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                        }
                     });
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
-                    // Waits at most 60 seconds (60000 ms). After that the result stays false and
-                    // the thread keeps running in the background.
-                    thread.Join(60000);
+                    // Waits at most 60 seconds (60000 ms). After that the thread is aborted and
+                    // the result stays false.
+                    if (!thread.Join(60000))
+                    {
+                        thread.Abort();
+                        thread.Join();
+                    }
                 }
                 else
                     result = Printer.Print(processedItem, taskData, allowNullAttachment);

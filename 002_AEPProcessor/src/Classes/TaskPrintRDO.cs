@@ -143,16 +143,27 @@ namespace AEPProcessor.Classes
                 {
                     Thread thread = new Thread(delegate()
                     {
-                        // The worker STA thread opens its own RDO session on the shared MAPI
-                        // object before printing.
-                        RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
-                        result = Printer.Print(processedItem, taskData, allowNullAttachment);
+                        try
+                        {
+                            // The worker STA thread opens its own RDO session on the shared MAPI
+                            // object before printing.
+                            RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
+                            result = Printer.Print(processedItem, taskData, allowNullAttachment);
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                        }
                     });
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
-                    // Waits at most 60 seconds (60000 ms). After that the result stays false and
-                    // the thread keeps running in the background.
-                    thread.Join(60000);
+                    // Waits at most 60 seconds (60000 ms). After that the thread is aborted and
+                    // the result stays false.
+                    if (!thread.Join(60000))
+                    {
+                        thread.Abort();
+                        thread.Join();
+                    }
                 }
                 else
                     result = Printer.Print(processedItem, taskData, allowNullAttachment);

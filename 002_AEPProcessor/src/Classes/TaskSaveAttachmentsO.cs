@@ -84,17 +84,28 @@ namespace AEPProcessor.Classes
 
                                             // On the extra STA thread the save is given at most
                                             // two minutes (2 * 60 * 1000 = 120000 ms). If it runs
-                                            // past that, result stays false and the thread keeps
-                                            // running while this loop goes on.
+                                            // past that, result stays false and the thread is
+                                            // aborted before this loop goes on.
                                             if (Options.Instance.Outlook.UseExtraThread)
                                             {
                                                 Thread thread = new Thread(() =>
                                                 {
-                                                    result = FileWriter.Save(processedItem, taskData, false);
+                                                    try
+                                                    {
+                                                        result = FileWriter.Save(processedItem, taskData, false);
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                                                    }
                                                 });
                                                 thread.SetApartmentState(ApartmentState.STA);
                                                 thread.Start();
-                                                thread.Join(2 * 60 * 1000);
+                                                if (!thread.Join(2 * 60 * 1000))
+                                                {
+                                                    thread.Abort();
+                                                    thread.Join();
+                                                }
                                             }
                                             else
                                             {

@@ -81,18 +81,29 @@ namespace AEPProcessor.Classes
                                             {
                                                 Thread thread = new Thread(() =>
                                                 {
-                                                    // The new STA thread gets its own RDO session, which
-                                                    // is given the main session's MAPIOBJECT so that
-                                                    // this thread works on the same logged-on store.
-                                                    RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
-                                                    result = FileWriter.Save(processedItem, taskData, false);
+                                                    try
+                                                    {
+                                                        // The new STA thread gets its own RDO session, which
+                                                        // is given the main session's MAPIOBJECT so that
+                                                        // this thread works on the same logged-on store.
+                                                        RedemptionLoader.new_RDOSession().MAPIOBJECT = _processData.Session.MAPIOBJECT;
+                                                        result = FileWriter.Save(processedItem, taskData, false);
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        ErrorLog.Instance.Add(new ErrorLogItem(ex));
+                                                    }
                                                 });
                                                 thread.SetApartmentState(ApartmentState.STA);
                                                 thread.Start();
                                                 // The save is given at most 120000 ms (two minutes).
                                                 // On timeout result stays false and the worker
-                                                // thread is left running.
-                                                thread.Join(2 * 60 * 1000);
+                                                // thread is aborted.
+                                                if (!thread.Join(2 * 60 * 1000))
+                                                {
+                                                    thread.Abort();
+                                                    thread.Join();
+                                                }
                                             }
                                             else
                                             {

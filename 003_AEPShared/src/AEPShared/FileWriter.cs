@@ -222,19 +222,22 @@ namespace AEPShared {
 						// place with FileMode.Create, so whatever is already at the target path is
 						// replaced.
 						string tempFile = Path.GetTempFileName();
-						if (processedItem.EMailRDO != null) {
-							processedItem.AttachmentRDO.SaveAsFile(tempFile);
-						} else {
-							processedItem.Attachment.SaveAsFile(tempFile);
+						try {
+							if (processedItem.EMailRDO != null) {
+								processedItem.AttachmentRDO.SaveAsFile(tempFile);
+							} else {
+								processedItem.Attachment.SaveAsFile(tempFile);
+							}
+							byte[] data = File.ReadAllBytes(tempFile);
+							using (var stream = new FileStream(taskData.FullPath, FileMode.Create)) {
+								stream.Write(data, 0, data.Length);
+								// Flush(true) pushes the data through to disk before File.Exists is
+								// checked and before the configured program reads the file.
+								stream.Flush(true);
+							}
+						} finally {
+							try { File.Delete(tempFile); } catch {/**/}
 						}
-						byte[] data = File.ReadAllBytes(tempFile);
-						using (var stream = new FileStream(taskData.FullPath, FileMode.Create)) {
-							stream.Write(data, 0, data.Length);
-							// Flush(true) pushes the data through to disk before File.Exists is
-							// checked and before the configured program reads the file.
-							stream.Flush(true);
-						}
-						try { File.Delete(tempFile); } catch {/**/}
 					}
 
 					// Success is judged only by whether the file exists. If SaveEmail reset
@@ -410,18 +413,20 @@ namespace AEPShared {
 								// convert
 								System.Threading.Thread.Sleep(AppData.GetWordPause());
 								var document = wordApplication.Documents.Open(taskData.FullPath, Visible: false);
-								// A paper size of 40 leaves Word's page size unchanged; any other
-								// value is passed to Word as a WdPaperSize.
-								if (processedItem.Profile.TaskSaveEmails.PDFOptions.PaperSize != 40) {
-									document.PageSetup.PaperSize = (WdPaperSize)processedItem.Profile.TaskSaveEmails.PDFOptions.PaperSize;
+								try {
+									// A paper size of 40 leaves Word's page size unchanged; any other
+									// value is passed to Word as a WdPaperSize.
+									if (processedItem.Profile.TaskSaveEmails.PDFOptions.PaperSize != 40) {
+										document.PageSetup.PaperSize = (WdPaperSize)processedItem.Profile.TaskSaveEmails.PDFOptions.PaperSize;
+									}
+									document.PageSetup.Orientation = (WdOrientation)processedItem.Profile.TaskSaveEmails.PDFOptions.Orientation;
+									System.Threading.Thread.Sleep(AppData.GetWordPause());
+
+									document.ExportAsFixedFormat(origFileName, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange.wdExportAllDocument, 1, 1, WdExportItem.wdExportDocumentContent, false, true, WdExportCreateBookmarks.wdExportCreateNoBookmarks, true, true, false, Type.Missing);
+									System.Threading.Thread.Sleep(AppData.GetWordPause());
+								} finally {
+									document.Close(WdSaveOptions.wdDoNotSaveChanges, Type.Missing, Type.Missing);
 								}
-								document.PageSetup.Orientation = (WdOrientation)processedItem.Profile.TaskSaveEmails.PDFOptions.Orientation;
-								System.Threading.Thread.Sleep(AppData.GetWordPause());
-
-								document.ExportAsFixedFormat(origFileName, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange.wdExportAllDocument, 1, 1, WdExportItem.wdExportDocumentContent, false, true, WdExportCreateBookmarks.wdExportCreateNoBookmarks, true, true, false, Type.Missing);
-								System.Threading.Thread.Sleep(AppData.GetWordPause());
-
-								document.Close(WdSaveOptions.wdDoNotSaveChanges, Type.Missing, Type.Missing);
 
 								var pdfOptions = processedItem.Profile.TaskSaveEmails.PDFOptions;
 								if (pdfOptions.EmbedEmail || pdfOptions.EmbedEmbeddedEmails || pdfOptions.EmbedAttachments) {
@@ -451,7 +456,7 @@ namespace AEPShared {
 														// embedding without encryption. The encrypted mail
 														// is saved, reopened from the file, decrypted, and
 														// then saved again under the same name.
-														if (!(processedItem.OriginalEMailRDO is EncryptedMessage) || pdfOptions.EmailEncryption == PDFOptions.Encryptions.WithoutEncryption) {
+														if (!(processedItem.OriginalEMailRDO is EncryptedMessage) || pdfOptions.EmailEncryption == PDFOptions.Encryptions.WithEncryption) {
 															processedItem.OriginalEMailRDO.SaveAs(fullPath);
 														} else {
 															(processedItem.OriginalEMailRDO as Mail).SaveAs(fullPath, EncryptedMsgAs.olMSGUnicode);
@@ -584,7 +589,7 @@ namespace AEPShared {
 																		// content ID or when the HTML body does not
 																		// reference it through "cid:", which leaves out
 																		// images shown inline in the body.
-																		if (string.IsNullOrWhiteSpace(attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E").ToString()) || !(processedItem.EMail.HTMLBody).Contains("cid:" + attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"))) {
+																		if (Filter.IsVisibleAttachment(processedItem.EMail, attachment)) {
 																			string fileName = GetUniqueName(attachment.FileName, ref context);
 																			string fullPath = Path.Combine(Path.GetTempPath(), fileName);
 																			attachment.SaveAsFile(fullPath);
@@ -637,6 +642,12 @@ namespace AEPShared {
 					} catch (Exception ex) {
 						ErrorLog.Instance.Add(new ErrorLogItem(ex));
 					} finally {
+						// The temporary HTML file goes; the PDF stays.
+						try {
+							if (taskData.FullPath != origFileName) {
+								File.Delete(taskData.FullPath);
+							}
+						} catch {/**/}
 						// needed to determine if save was successful
 						// and for what to do with it
 						taskData.FullPath = origFileName;

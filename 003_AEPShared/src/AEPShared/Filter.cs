@@ -173,12 +173,12 @@ namespace AEPShared {
 		/// </summary>
 		private bool IsValidProperty( string filterText, string propertyValue, ComparisonOperators comparisonOperator ) {
 			if ( !EvaluateLeadingAndTrailingSpaces ) {
-				filterText = filterText.Trim();
+				filterText = filterText?.Trim();
 			}
 
-			// This check comes before the null test, so an empty filter passes even when the
-			// property is null.
-			if ( filterText == "" ) return true;
+			// This check comes before the null test, so an empty or null filter passes even when
+			// the property is null.
+			if ( string.IsNullOrEmpty( filterText ) ) return true;
 			// With a non-empty filter, a missing value never matches, even for DoesNotContain.
 			if ( propertyValue == null ) return false;
 
@@ -243,7 +243,9 @@ namespace AEPShared {
 			// Size and type are checked first so the PropertyAccessor read only runs for by-value
 			// attachments with content.
 			if ( attachment != null && attachment.Size > 0 && attachment.Type == OlAttachmentType.olByValue ) { // attachment.Type == olByValue is not sufficient when embedded image was deleted. And using PropertyAccessor is slow. So only if necessary.
-				dynamic contentId = attachment.PropertyAccessor.GetProperty( "http://schemas.microsoft.com/mapi/proptag/0x3712001E" );
+				// An attachment without a content id throws on the read, and counts as having none.
+				object contentId = "";
+				try { contentId = attachment.PropertyAccessor.GetProperty( "http://schemas.microsoft.com/mapi/proptag/0x3712001E" ); } catch ( Exception ) { }
 				visible = string.IsNullOrWhiteSpace( contentId.ToString() ) || !mail.HTMLBody.Contains( "cid:" + contentId );
 			}
 			return visible;

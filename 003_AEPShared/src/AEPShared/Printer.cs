@@ -426,13 +426,16 @@ namespace AEPShared
         }
         public static string GetDefaultPrinterName()
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(new System.Management.ObjectQuery("SELECT * FROM Win32_Printer"));
-            foreach (System.Management.ManagementObject printer in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new System.Management.ObjectQuery("SELECT * FROM Win32_Printer")))
+            using (ManagementObjectCollection printers = searcher.Get())
             {
-                // Returns null when no printer is marked as default; the caller then always sees a
-                // difference from the task's printer name.
-                if (printer["Default"] as bool? == true)
-                    return printer["Name"] as string;
+                foreach (System.Management.ManagementObject printer in printers)
+                {
+                    // Returns null when no printer is marked as default; the caller then always sees a
+                    // difference from the task's printer name.
+                    if (printer["Default"] as bool? == true)
+                        return printer["Name"] as string;
+                }
             }
             return null;
         }
@@ -589,36 +592,38 @@ namespace AEPShared
             // The library must be initialized before any document is loaded; it is called on every
             // print.
             PdfCommon.Initialize(Cryptography.DecryptFromByteArray(Cryptography.GetBytesFromHexString("<ENCRYPTED_PDF_LICENSE_KEY_HEX>"), "PdfCommon.Patagames"), null, null);
-            var doc = PdfDocument.Load(path);
-            PdfPrintDocument printDocument = new PdfPrintDocument(doc);
-            // StandardPrintController prints without showing the progress dialog that the default
-            // controller would display.
-            System.Drawing.Printing.PrintController printController = new System.Drawing.Printing.StandardPrintController();
-            printDocument.PrintController = printController;
-            printDocument.DocumentName = Path.GetFileName(path);
-            // The task's settings are applied to this document's own PrinterSettings, so the
-            // printer chosen for the task is used regardless of the system default.
-            taskData.PrintSettings.AssignToPageSettings(printDocument.PrinterSettings);
-
-            //Page Range
-            if (taskData.PrintSettings.PageRange.Range != global::AEPShared.Classes.PagePrintSettingsRange.PageRanges.AllPages)
+            using (var doc = PdfDocument.Load(path))
+            using (PdfPrintDocument printDocument = new PdfPrintDocument(doc))
             {
-                int fromPage, toPage;
-                // GetPageRange gets the real page count so the requested range can be checked
-                // against it; a range outside the document raises an error instead of printing.
-                if (taskData.PrintSettings.PageRange.GetPageRange(doc.Pages.Count, out fromPage, out toPage))
-                {
-                    printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.SomePages;
-                    printDocument.PrinterSettings.FromPage = fromPage;
-                    printDocument.PrinterSettings.ToPage = toPage;
-                }
-                else
-                {
-                    throw new Exception(SharedGlobalStrings.ZuDruckendeSeitenAußerhalb);
-                }
-            }
+                // StandardPrintController prints without showing the progress dialog that the default
+                // controller would display.
+                System.Drawing.Printing.PrintController printController = new System.Drawing.Printing.StandardPrintController();
+                printDocument.PrintController = printController;
+                printDocument.DocumentName = Path.GetFileName(path);
+                // The task's settings are applied to this document's own PrinterSettings, so the
+                // printer chosen for the task is used regardless of the system default.
+                taskData.PrintSettings.AssignToPageSettings(printDocument.PrinterSettings);
 
-            printDocument.Print();
+                //Page Range
+                if (taskData.PrintSettings.PageRange.Range != global::AEPShared.Classes.PagePrintSettingsRange.PageRanges.AllPages)
+                {
+                    int fromPage, toPage;
+                    // GetPageRange gets the real page count so the requested range can be checked
+                    // against it; a range outside the document raises an error instead of printing.
+                    if (taskData.PrintSettings.PageRange.GetPageRange(doc.Pages.Count, out fromPage, out toPage))
+                    {
+                        printDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.SomePages;
+                        printDocument.PrinterSettings.FromPage = fromPage;
+                        printDocument.PrinterSettings.ToPage = toPage;
+                    }
+                    else
+                    {
+                        throw new Exception(SharedGlobalStrings.ZuDruckendeSeitenAußerhalb);
+                    }
+                }
+
+                printDocument.Print();
+            }
         }
 
         private static void PrintPdfFile_old(ProcessedItem processedItem, string path, TaskDataPrint taskData)
@@ -706,25 +711,26 @@ namespace AEPShared
             {
                 // The image is loaded again on every PrintPage call, and HasMorePages is never
                 // set, so exactly one page is printed per image.
-                System.Drawing.Image i = System.Drawing.Image.FromFile(path);
-
-                // The usable area subtracts the hard margin twice on each side (factor 2 * 2), so
-                // an image must fit well inside the printable area to be drawn at its natural
-                // size. Example: width 827 and HardMarginX 12 give maxWidth 827 - 48 = 779.
-                int maxWidth = args.PageSettings.PaperSize.Width - (int)(args.PageSettings.HardMarginX * 2 * 2);
-                int maxHeight = args.PageSettings.PaperSize.Height - (int)(args.PageSettings.HardMarginY * 2 * 2);
-                if ((i.Width <= maxWidth) && (i.Height <= maxHeight))
+                using (System.Drawing.Image i = System.Drawing.Image.FromFile(path))
                 {
-                    args.Graphics.DrawImage(i, new System.Drawing.Rectangle((int)args.PageSettings.HardMarginX, (int)args.PageSettings.HardMarginY, i.Width, i.Height));
-                }
-                else
-                {
-                    // Changing Landscape here only affects the PageSettings of this event; the
-                    // image is still stretched into the margin-reduced rectangle without keeping
-                    // its aspect ratio.
-                    args.PageSettings.Landscape = i.Width > i.Height;
-                    System.Drawing.Rectangle m = new System.Drawing.Rectangle((int)args.PageSettings.HardMarginX, (int)args.PageSettings.HardMarginY, args.PageSettings.PaperSize.Width - (int)(args.PageSettings.HardMarginX * 2 * 2), args.PageSettings.PaperSize.Height - (int)(args.PageSettings.HardMarginY * 2 * 2));
-                    args.Graphics.DrawImage(i, m);
+                    // The usable area subtracts the hard margin twice on each side (factor 2 * 2), so
+                    // an image must fit well inside the printable area to be drawn at its natural
+                    // size. Example: width 827 and HardMarginX 12 give maxWidth 827 - 48 = 779.
+                    int maxWidth = args.PageSettings.PaperSize.Width - (int)(args.PageSettings.HardMarginX * 2 * 2);
+                    int maxHeight = args.PageSettings.PaperSize.Height - (int)(args.PageSettings.HardMarginY * 2 * 2);
+                    if ((i.Width <= maxWidth) && (i.Height <= maxHeight))
+                    {
+                        args.Graphics.DrawImage(i, new System.Drawing.Rectangle((int)args.PageSettings.HardMarginX, (int)args.PageSettings.HardMarginY, i.Width, i.Height));
+                    }
+                    else
+                    {
+                        // Changing Landscape here only affects the PageSettings of this event; the
+                        // image is still stretched into the margin-reduced rectangle without keeping
+                        // its aspect ratio.
+                        args.PageSettings.Landscape = i.Width > i.Height;
+                        System.Drawing.Rectangle m = new System.Drawing.Rectangle((int)args.PageSettings.HardMarginX, (int)args.PageSettings.HardMarginY, args.PageSettings.PaperSize.Width - (int)(args.PageSettings.HardMarginX * 2 * 2), args.PageSettings.PaperSize.Height - (int)(args.PageSettings.HardMarginY * 2 * 2));
+                        args.Graphics.DrawImage(i, m);
+                    }
                 }
             });
             pd.Print();
@@ -740,28 +746,37 @@ namespace AEPShared
             dynamic oDoc = null;
             object endOfDoc;
             object startOfDoc;
-            oDoc = docs.Open(path, Visible: false);
-            Thread.Sleep(AppData.GetWordPause()); //Fix for weird behavious, see: https://stackoverflow.com/questions/31397694/word-interop-wait-until-the-document-is-fully-loaded
-            // The range from Start to End covers the whole text, so the font settings below apply
-            // to every character.
-            startOfDoc = oDoc.Content.Start;
-            endOfDoc = oDoc.Content.End;
+            try
+            {
+                oDoc = docs.Open(path, Visible: false);
+                Thread.Sleep(AppData.GetWordPause()); //Fix for weird behavious, see: https://stackoverflow.com/questions/31397694/word-interop-wait-until-the-document-is-fully-loaded
+                // The range from Start to End covers the whole text, so the font settings below apply
+                // to every character.
+                startOfDoc = oDoc.Content.Start;
+                endOfDoc = oDoc.Content.End;
 
-            Word.Range doc = oDoc.Range(ref startOfDoc, ref endOfDoc);
-            doc.Select();
-            doc.Font.Size = taskData.PlainTextFontSettings.Size;
-            doc.Font.Name = taskData.PlainTextFontSettings.Name;
-            // Word font flags take 1 for on and 0 for off, so each style flag from the FontStyle
-            // is converted separately.
-            doc.Font.Bold = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Bold) ? 1 : 0;
-            doc.Font.Italic = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Italic) ? 1 : 0;
-            doc.Font.StrikeThrough = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Strikeout) ? 1 : 0;
-            doc.Font.Underline = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Underline) ? WdUnderline.wdUnderlineSingle : WdUnderline.wdUnderlineNone;
+                Word.Range doc = oDoc.Range(ref startOfDoc, ref endOfDoc);
+                doc.Select();
+                doc.Font.Size = taskData.PlainTextFontSettings.Size;
+                doc.Font.Name = taskData.PlainTextFontSettings.Name;
+                // Word font flags take 1 for on and 0 for off, so each style flag from the FontStyle
+                // is converted separately.
+                doc.Font.Bold = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Bold) ? 1 : 0;
+                doc.Font.Italic = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Italic) ? 1 : 0;
+                doc.Font.StrikeThrough = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Strikeout) ? 1 : 0;
+                doc.Font.Underline = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Underline) ? WdUnderline.wdUnderlineSingle : WdUnderline.wdUnderlineNone;
 
-            oDoc.ExportAsFixedFormat(PDFFile, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange.wdExportAllDocument, 1, 1, WdExportItem.wdExportDocumentContent, false, true, WdExportCreateBookmarks.wdExportCreateNoBookmarks, true, true, false);
-            Thread.Sleep(AppData.GetWordPause());
-            // Closed without saving so the font changes never reach the saved attachment.
-            oDoc.Close(WdSaveOptions.wdDoNotSaveChanges);
+                oDoc.ExportAsFixedFormat(PDFFile, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange.wdExportAllDocument, 1, 1, WdExportItem.wdExportDocumentContent, false, true, WdExportCreateBookmarks.wdExportCreateNoBookmarks, true, true, false);
+                Thread.Sleep(AppData.GetWordPause());
+            }
+            finally
+            {
+                // Closed without saving so the font changes never reach the saved attachment.
+                if (oDoc != null)
+                {
+                    oDoc.Close(WdSaveOptions.wdDoNotSaveChanges);
+                }
+            }
 
             PrintPdfFile(processedItem, PDFFile, taskData);
         }

@@ -84,8 +84,7 @@ namespace AEPShared
 
         public void Save(string fileName)
         {
-            // Always writes the local application data file, whatever path is passed.
-            new Serializer(AppData.GetAppDataPath(cFileName)).Save(this);
+            new Serializer(fileName).Save(this);
         }
 
         public Profile AddCopy(Profile profileToCopy)

@@ -202,7 +202,7 @@ namespace AEPShared
             else
             {
                 startIndex = t.Item1;
-                length = propertyValue.Length - startIndex;
+                length = Math.Max(0, propertyValue.Length - startIndex);
             }
             // Start and length are clamped so an oversized request returns what is there instead
             // of throwing.

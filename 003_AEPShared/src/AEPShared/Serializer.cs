@@ -144,7 +144,8 @@ namespace AEPShared
                     catch (Exception ex)
                     {
                         // A failed attempt is retried after 10 ms. The 101st exception is logged
-                        // and shown, and it ends the loop.
+                        // and shown, and it ends the loop; a failed read-back ends it after 101
+                        // writes as well.
                         if (count <= 100)
                         {
                             Thread.Sleep(10);
@@ -156,7 +157,7 @@ namespace AEPShared
                             break;
                         }
                     }
-                } while (!isLoaded);
+                } while (!isLoaded && count <= 100);
             }
             catch (Exception ex)
             {

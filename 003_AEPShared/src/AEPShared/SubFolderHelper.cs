@@ -42,7 +42,9 @@ namespace AEPShared
                     if (!folderPathDict.ContainsKey(folderPath))
                     {
                         bool readSubfolders = profile.FolderManager.IncludingSubFolders;
-                        var checkState = SubfolderCheckStates.NotCheckedYet;
+                        // A folder taken without subfolders counts as checked, so a later
+                        // folder's expansion pass does not read its subfolders.
+                        var checkState = readSubfolders ? SubfolderCheckStates.NotCheckedYet : SubfolderCheckStates.Checked;
 
                         AddFolder(nameSpace, folderPathDict, folderPath, readSubfolders, checkState);
                         if (count++ % 10 == 0)
@@ -192,7 +194,9 @@ namespace AEPShared
                     if (!folderPathDict.ContainsKey(folderPath))
                     {
                         bool readSubfolders = profile.FolderManager.IncludingSubFolders;
-                        var checkState = SubfolderCheckStates.NotCheckedYet;
+                        // A folder taken without subfolders counts as checked, so a later
+                        // folder's expansion pass does not read its subfolders.
+                        var checkState = readSubfolders ? SubfolderCheckStates.NotCheckedYet : SubfolderCheckStates.Checked;
 
                         AddFolderRDO(session, folderPathDict, folderPathWithEntitiesDict, folderPath, readSubfolders, checkState);
                         if (count++ % 10 == 0)
