@@ -36,12 +36,15 @@ namespace AEP.Tests
                 profile.TaskSaveEmails.PDFOptions.Orientation = orientation;
                 profile.TaskSaveEmails.StorageManager.StoragePath = Path.Combine(t.Root, "out");
                 profile.TaskSaveEmails.StorageManager.FileName = "<Subject>";
+                string[] tempFiles = Directory.GetFiles(Path.GetTempPath(), "AEPFileWriter_*");
                 var processData = Run(t, profile, "TaskSaveEmailContent", false, TestFolder.Mail("Quarterly report", DateTime.Now));
 
                 Assert.Equal(TaskData.TaskProcessStatus.Success, processData.ProcessedItems.Items.Single().DataListSaveEmails.Single().ProcessStatus);
                 string pdf = Path.Combine(t.Root, "out", "Quarterly report.pdf");
                 Assert.Contains("Body of Quarterly report", Tool("pdftotext", pdf, "-"));
                 Assert.Contains(" " + pageSize + " pts", Tool("pdfinfo", pdf));
+                // The HTML file that Word converts does not stay in the temp folder.
+                Assert.Equal(tempFiles, Directory.GetFiles(Path.GetTempPath(), "AEPFileWriter_*"));
             }
         }
 

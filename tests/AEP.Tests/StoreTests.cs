@@ -153,6 +153,9 @@ namespace AEP.Tests
                 var profile = NewProfile(t);
                 TestFolder.SaveProfile(profile);
                 var message = TestFolder.Mail("Secret", new DateTime(2026, 3, 5, 12, 0, 0), ("secret.pdf", Pdf));
+                // An embedded mail in an encrypted one goes through a temporary file, which must not stay.
+                ((Multipart)message.Body).Add(new MessagePart { Message = TestFolder.Mail("Inner", new DateTime(2026, 3, 4, 12, 0, 0), ("inner.pdf", Pdf)) });
+                string[] tempFiles = Directory.GetFiles(Path.GetTempPath());
                 var certificate = WriteSmimeKey(Path.Combine(t.Store, "smime.pfx"));
                 using (var context = new TemporarySecureMimeContext())
                 {
@@ -165,6 +168,8 @@ namespace AEP.Tests
                 RunProcessorTask(processData, true, "Secret");
 
                 Assert.Equal(Pdf, File.ReadAllBytes(Path.Combine(OutDir(t), "secret.pdf")));
+                Assert.Equal(Pdf, File.ReadAllBytes(Path.Combine(OutDir(t), "inner.pdf")));
+                Assert.Equal(tempFiles, Directory.GetFiles(Path.GetTempPath()));
             }
         }
 
