@@ -18,6 +18,8 @@ namespace AEPPostProcessor
     private IProcessItemsRDO _taskRDO;
     private readonly ProcessData _processData;
 
+    internal ProcessData ProcessData => _processData;
+
     public PostProcessorO(ProcessData processData)
     {
       _processData = processData;

@@ -14,6 +14,8 @@ namespace AEPPostProcessor.Classes
         private IProcessItemsRDO _task;
         private ProcessData _processData;
 
+        internal ProcessData ProcessData => _processData;
+
         public PostProcessorRDO(ProcessData processData)
         {
             _processData = processData;

@@ -11,7 +11,7 @@ namespace AEPPostProcessor.Classes
     {
         protected PostProcessorO _processor;
 
-        public TaskO(PostProcessorO processor, Profile profile)
+        public TaskO(PostProcessorO processor, Profile profile) : base(processor.ProcessData, profile)
         {
             _processor = processor;
             _profile = profile;

@@ -9,7 +9,7 @@ namespace AEPPostProcessor.Classes
     class TaskRDO : Task
     {
         protected PostProcessorRDO _processor;
-        public TaskRDO(PostProcessorRDO processor, Profile profile)
+        public TaskRDO(PostProcessorRDO processor, Profile profile) : base(processor.ProcessData, profile)
         {
             _processor = processor;
             _profile = profile;

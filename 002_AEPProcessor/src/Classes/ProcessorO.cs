@@ -13,6 +13,10 @@ namespace AEPProcessor.Classes
         private TaskPrintO _taskPrint;
         private ProcessData _processData;
 
+        internal ProcessData ProcessData => _processData;
+        internal Profiles Profiles => _processData.Profiles;
+        internal ProcessedItems ProcessedItems => _processData.ProcessedItems;
+
         public ProcessorO(ProcessData processData)
         {
             _processData = processData;

@@ -3,8 +3,10 @@ namespace AEPProcessor.Classes
     class TaskRDO : Task
     {
         protected ProcessorRDO _processor;
+        protected AEPShared.Profiles _profiles;
+        protected AEPShared.ProcessedItems _processedItems;
 
-        public TaskRDO(ProcessorRDO processor)
+        public TaskRDO(ProcessorRDO processor) : base(processor.ProcessData)
         {
             this._processor = processor;
             // Profiles and the processed-item record come from the owning processor.
