@@ -28,23 +28,10 @@ namespace AEPPostProcessor.Classes
                 {
                     Attachment attachment = email.Attachments[attachmentIndex];
                     // Only non-empty attachments stored by value are kept; embedded items and
-                    // links are left to the caller.
-                    if (attachment != null && attachment.Size > 0 && attachment.Type == OlAttachmentType.olByValue)
-                    {
-                        // Reads the attachment's content ID, the value an HTML body uses to
-                        // reference an inline image; an attachment without one throws on the read.
-                        object attachmentID = "";
-                        try { attachmentID = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"); } catch (System.Exception) { }
-                        if (!string.IsNullOrWhiteSpace(attachmentID.ToString()))
-                        {
-                            // An attachment whose content ID appears as a cid: reference in the
-                            // HTML body is shown inline and is not collected.
-                            if (!email.HTMLBody.Contains("cid:" + attachmentID))
-                                emailSet.Attachments.Add(attachment);
-                        }
-                        else
-                            emailSet.Attachments.Add(attachment);
-                    }
+                    // links are left to the caller. An attachment whose content ID appears as a
+                    // cid: reference in the HTML body is shown inline and is not collected.
+                    if (Filter.IsVisibleAttachment(email, attachment))
+                        emailSet.Attachments.Add(attachment);
                 }
             }
             return emailSet;

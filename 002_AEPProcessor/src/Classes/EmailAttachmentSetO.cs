@@ -33,18 +33,11 @@ namespace AEPProcessor.Classes
                 for (int i = 1; i <= email.Attachments.Count; i++)
                 {
                     var attachment = email.Attachments[i];
-                    if (attachment != null && attachment.Size > 0 && attachment.Type == OlAttachmentType.olByValue)
+                    // An attachment is kept only if it has no content id or the HTML body does
+                    // not reference it as "cid:<id>". This leaves inline images out.
+                    if (AEPShared.Filter.IsVisibleAttachment(email, attachment))
                     {
-                        var pa = attachment.PropertyAccessor;
-                        // PR_ATTACH_CONTENT_ID; an attachment without one throws on the read.
-                        object cid = "";
-                        try { cid = pa.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"); } catch (System.Exception) { }
-                        // An attachment is kept only if it has no content id or the HTML body does
-                        // not reference it as "cid:<id>". This leaves inline images out.
-                        if (string.IsNullOrWhiteSpace(cid.ToString()) || !email.HTMLBody.Contains("cid:" + cid))
-                        {
-                            result.Attachments.Add(attachment);
-                        }
+                        result.Attachments.Add(attachment);
                     }
                 }
             }
