@@ -87,8 +87,8 @@ namespace AEPPostProcessor
         var folder = OutlookHelper.GetFolderFromPath(_processData.OutlookNameSpace, folderPath);
         if (folder != null)
         {
-          var itemsFolder = folder.Items;
-          if (itemsFolder != null)
+          var folderItems = folder.Items;
+          if (folderItems != null)
           {
             // perform table filtering first
             const string sqlFilter = "@SQL=\"http://schemas.microsoft.com/mapi/proptag/0x001a001e\" = 'IPM' or " +
@@ -96,19 +96,19 @@ namespace AEPPostProcessor
                                      "\"http://schemas.microsoft.com/mapi/proptag/0x001a001e\" Like 'IPM.Mail%'";
             // Keeps only items whose property value is 'IPM' or starts with 'IPM.Note' or
             // 'IPM.Mail'; this must stay identical to the filter in GetFolderEmailCount.
-            itemsFolder = itemsFolder.Restrict(sqlFilter);
+            folderItems = folderItems.Restrict(sqlFilter);
             if (profile.PostProcessing.LimitTimeSpan)
             {
               // AddDays(1) moves the upper bound to the day after DateTo, so mail received later
               // on DateTo still falls inside.
-              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
+              folderItems = folderItems.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
             }
 
             // sort items by received time (descending)
-            itemsFolder.Sort("[ReceivedTime]", true);
+            folderItems.Sort("[ReceivedTime]", true);
 
             // process remaining items
-            for (var i = itemsFolder.Count; i >= 1; i--)
+            for (var i = folderItems.Count; i >= 1; i--)
             {
               // Indices are 1-based and visited from Count down, so after the descending sort the
               // oldest item comes first, and indices not yet visited stay valid if processing
@@ -120,7 +120,7 @@ namespace AEPPostProcessor
               // A failing item is logged and the loop moves on to the next one.
               try
               {
-                ProcessEmail(itemsFolder, i, folderPath);
+                ProcessEmail(folderItems, i, folderPath);
                 // This is keyed to the index, not to how many items were processed: with 35 items
                 // Collect runs at 30, 20 and 10.
                 if (i % 10 == 0) // free memory every 10 items
@@ -203,20 +203,20 @@ namespace AEPPostProcessor
         var folder = OutlookHelper.GetFolderFromPath(_processData.OutlookNameSpace, folderPath);
         if (folder != null)
         {
-          var itemsFolder = folder.Items;
-          if (itemsFolder != null)
+          var folderItems = folder.Items;
+          if (folderItems != null)
           {
             // perform table filtering first
             const string sqlFilter = "@SQL=\"http://schemas.microsoft.com/mapi/proptag/0x001a001e\" = 'IPM' or " +
                                      "\"http://schemas.microsoft.com/mapi/proptag/0x001a001e\" Like 'IPM.Note%' or " +
                                      "\"http://schemas.microsoft.com/mapi/proptag/0x001a001e\" Like 'IPM.Mail%'";
-            itemsFolder = itemsFolder.Restrict(sqlFilter);
+            folderItems = folderItems.Restrict(sqlFilter);
             if (profile.PostProcessing.LimitTimeSpan)
             {
-              itemsFolder = itemsFolder.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
+              folderItems = folderItems.Restrict(string.Format("[ReceivedTime] >= '{0}' And [ReceivedTime] <= '{1}'", profile.PostProcessing.DateFrom.ToString("yyyy-MM-dd 0:00"), profile.PostProcessing.DateTo.AddDays(1).ToString("yyyy-MM-dd 0:00")));
             }
 
-            result += itemsFolder.Count;
+            result += folderItems.Count;
           }
         }
       }

@@ -85,7 +85,7 @@ namespace AEPPostProcessor.Classes
                 {
                     for (int attachmentIndex = 1; attachmentIndex <= email.Attachments.Count; attachmentIndex++)
                     {
-                        RDOAttachment attachment = email.Attachments[attachmentIndex] as RDOAttachment;
+                        RDOAttachment attachment = email.Attachments[attachmentIndex];
                         if (attachment != null)
                         {
                             if (attachment.Type == rdoAttachmentType.olEmbeddedItem)

@@ -39,7 +39,7 @@ namespace AEPPostProcessor.Classes
                     // enable it; otherwise the Outlook object model is used.
                     if (_processData.Session != null && Options.Instance.Outlook.UseRedemption)
                     {
-                        Classes.PostProcessorRDO postProcessor = new PostProcessorRDO(_processData);
+                        PostProcessorRDO postProcessor = new PostProcessorRDO(_processData);
                         postProcessor.ProcessItems(profile);
                     }
                     else

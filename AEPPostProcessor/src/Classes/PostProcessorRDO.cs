@@ -49,9 +49,9 @@ namespace AEPPostProcessor.Classes
                     RDOSession session = _processData.Session;
                     List<Profile> profiles = new List<Profile>();
                     profiles.Add(profile);
-                    List<string> folderPathsJobs = SubFolderHelper.GetFolderPathsRDO(session, profiles);
+                    List<string> folderPaths = SubFolderHelper.GetFolderPathsRDO(session, profiles);
 
-                    foreach (string folderPath in folderPathsJobs)
+                    foreach (string folderPath in folderPaths)
                     {
                         ProcessFolder(profile, folderPath);
 
@@ -137,9 +137,9 @@ namespace AEPPostProcessor.Classes
             RDOSession session = _processData.Session;
             List<Profile> profiles = new List<Profile>();
             profiles.Add(profile);
-            List<string> folderPathsJobs = SubFolderHelper.GetFolderPathsRDO(session, profiles);
+            List<string> folderPaths = SubFolderHelper.GetFolderPathsRDO(session, profiles);
 
-            foreach (string folderPath in folderPathsJobs)
+            foreach (string folderPath in folderPaths)
             {
                 totalCount += GetFolderEmailCount(profile, folderPath);
 

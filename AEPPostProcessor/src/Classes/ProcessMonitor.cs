@@ -107,7 +107,7 @@ namespace AEPPostProcessor.Classes
       }
     }
 
-    public static Application GetNewWordApplication()
+    public static Application GetWordApplication()
     {
       // Without Word installed, creating the application would throw, so null is returned instead.
       if (GetIsWordInstalled())  // sonst gibt es bei word nicht installiert eien word application Fehler

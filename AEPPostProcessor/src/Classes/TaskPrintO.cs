@@ -40,15 +40,15 @@ namespace AEPPostProcessor.Classes
         ProcessedDate = _processData.ProcessedDate,
         EmailFolderPath = folderPath,
         OutlookApplication = _processData.OutlookApplication,
-        WordApplication = ProcessMonitor.GetNewWordApplication(),
+        WordApplication = ProcessMonitor.GetWordApplication(),
       };
-      var notOutOfOffice = true;
+      var anyAttachmentProcessed = true;
       try
       {
         // With no file name filter, a message without attachments is still printed once; with
         // filters set, it is printed only when an attachment leads to a successful print.
-        var isDummyFilter = string.IsNullOrEmpty(_profile.Filter.Filename) && string.IsNullOrEmpty(_profile.Filter.FilenameDNC);
-        var isForceDummy = string.IsNullOrEmpty(_profile.Filter.Filename);
+        var attachmentFilenameFilterIsEmpty = string.IsNullOrEmpty(_profile.Filter.Filename) && string.IsNullOrEmpty(_profile.Filter.FilenameDNC);
+        var attachmentFilenameIsEmpty = string.IsNullOrEmpty(_profile.Filter.Filename);
 
         processedItem.Profile = _profile;
 
@@ -58,7 +58,7 @@ namespace AEPPostProcessor.Classes
         {
           foreach (var emailAttachmentSetO in emailAttachmentSetsO.Items)
           {
-            var td = new TaskDataPrint()
+            var taskDataMessage = new TaskDataPrint()
             {
               Profile = _profile,
               Type = TaskDataPrint.Types.Message,
@@ -71,17 +71,17 @@ namespace AEPPostProcessor.Classes
             // Prints the message once, either for a set that has attachments under an active
             // filter or for an empty set with no file name filter; otherwise each attachment is
             // tried until the first print succeeds.
-            if ((emailAttachmentSetO.Attachments.Count > 0 && !isDummyFilter) ||
-                (emailAttachmentSetO.Attachments.Count == 0 && isForceDummy))
+            if ((emailAttachmentSetO.Attachments.Count > 0 && !attachmentFilenameFilterIsEmpty) ||
+                (emailAttachmentSetO.Attachments.Count == 0 && attachmentFilenameIsEmpty))
             {
-              RunTask(processedItem, td, true);
+              RunTask(processedItem, taskDataMessage, true);
             }
             else
             {
               foreach (Attachment attachment in emailAttachmentSetO.Attachments)
               {
                 processedItem.Attachment = attachment;
-                if (RunTask(processedItem, td, false))
+                if (RunTask(processedItem, taskDataMessage, false))
                 {
                   break;
                 }
@@ -103,7 +103,7 @@ namespace AEPPostProcessor.Classes
 
             foreach (Attachment attachment in emailAttachmentSetO.Attachments)
             {
-              var td = new TaskDataPrint()
+              var taskDataAttachment = new TaskDataPrint()
               {
                 Profile = _profile,
                 Type = TaskDataPrint.Types.Attachment,
@@ -115,7 +115,7 @@ namespace AEPPostProcessor.Classes
 
               processedItem.Attachment = attachment;
 
-              RunTask(processedItem, td, false);
+              RunTask(processedItem, taskDataAttachment, false);
             }
           }
         }
@@ -143,7 +143,7 @@ namespace AEPPostProcessor.Classes
         ErrorLog.Instance.Add(new ErrorLogItem(ex));
       }
 
-      if (!notOutOfOffice)
+      if (!anyAttachmentProcessed)
       {
         _processData.IPCData.PostProcessCurrentCount = Math.Min(_processData.ProgressValue++, _processData.TotalCount);
       }

@@ -41,16 +41,16 @@ namespace AEPPostProcessor.Classes
         ProcessedDate = _processData.ProcessedDate,
         EmailFolderPath = folderPath,
         OutlookApplication = _processData.OutlookApplication,
-        WordApplication = ProcessMonitor.GetNewWordApplication(),
+        WordApplication = ProcessMonitor.GetWordApplication(),
       };
-      var notOutOfOffice = true;
+      var anyAttachmentProcessed = true;
 
       try
       {
         // With no file name filter, a message without attachments is still printed once; with
         // filters set, it is printed only when an attachment leads to a successful print.
-        var isDummyFilter = string.IsNullOrEmpty(_profile.Filter.Filename) && string.IsNullOrEmpty(_profile.Filter.FilenameDNC);
-        var isForceDummy = string.IsNullOrEmpty(_profile.Filter.Filename);
+        var attachmentFilenameFilterIsEmpty = string.IsNullOrEmpty(_profile.Filter.Filename) && string.IsNullOrEmpty(_profile.Filter.FilenameDNC);
+        var attachmentFilenameIsEmpty = string.IsNullOrEmpty(_profile.Filter.Filename);
 
         processedItem.Profile = _profile;
 
@@ -60,7 +60,7 @@ namespace AEPPostProcessor.Classes
         {
           foreach (var emailAttachmentSetRDO in emailAttachmentSetsRDO.Items)
           {
-            var td = new TaskDataPrint()
+            var taskDataMessage = new TaskDataPrint()
             {
               Profile = _profile,
               Type = TaskDataPrint.Types.Message,
@@ -73,17 +73,17 @@ namespace AEPPostProcessor.Classes
             // Prints the message once, either for a set that has attachments under an active
             // filter or for an empty set with no file name filter; otherwise each attachment is
             // tried until the first print succeeds.
-            if ((emailAttachmentSetRDO.Attachments.Count > 0 && !isDummyFilter) ||
-                (emailAttachmentSetRDO.Attachments.Count == 0 && isForceDummy))
+            if ((emailAttachmentSetRDO.Attachments.Count > 0 && !attachmentFilenameFilterIsEmpty) ||
+                (emailAttachmentSetRDO.Attachments.Count == 0 && attachmentFilenameIsEmpty))
             {
-              RunTask(processedItem, td, true);
+              RunTask(processedItem, taskDataMessage, true);
             }
             else
             {
               foreach (RDOAttachment attachment in emailAttachmentSetRDO.Attachments)
               {
                 processedItem.AttachmentRDO = attachment;
-                if (RunTask(processedItem, td, false))
+                if (RunTask(processedItem, taskDataMessage, false))
                 {
                   break;
                 }
@@ -106,7 +106,7 @@ namespace AEPPostProcessor.Classes
 
             foreach (RDOAttachment attachment in emailAttachmentSetRDO.Attachments)
             {
-              var td = new TaskDataPrint()
+              var taskDataAttachment = new TaskDataPrint()
               {
                 Profile = _profile,
                 Type = TaskDataPrint.Types.Attachment,
@@ -118,7 +118,7 @@ namespace AEPPostProcessor.Classes
 
               processedItem.AttachmentRDO = attachment;
 
-              RunTask(processedItem, td, false);
+              RunTask(processedItem, taskDataAttachment, false);
             }
           }
         }
@@ -146,7 +146,7 @@ namespace AEPPostProcessor.Classes
         ErrorLog.Instance.Add(new ErrorLogItem(ex));
       }
 
-      if (!notOutOfOffice)
+      if (!anyAttachmentProcessed)
       {
         _processData.IPCData.PostProcessCurrentCount = Math.Min(_processData.ProgressValue++, _processData.TotalCount);
       }

@@ -40,7 +40,7 @@ namespace AEPPostProcessor.Classes
       var emailAttachmentSetsO = new EmailAttachmentSetsO(email, folderPath, this._processData.OutlookApplication);
       // Stays false when no attachment exists, so progress is then advanced once for the whole
       // item instead of once per attachment.
-      var notOutOfOffice = false;
+      var anyAttachmentProcessed = false;
 
       try
       {
@@ -54,7 +54,7 @@ namespace AEPPostProcessor.Classes
 
           foreach (Attachment attachment in emailAttachmentSetO.Attachments)
           {
-            notOutOfOffice = true;
+            anyAttachmentProcessed = true;
 
             processedItem.Profile = _profile;
             processedItem.Attachment = attachment;
@@ -141,7 +141,7 @@ namespace AEPPostProcessor.Classes
         ErrorLog.Instance.Add(new ErrorLogItem(ex));
       }
 
-      if (!notOutOfOffice)
+      if (!anyAttachmentProcessed)
       {
         _processData.IPCData.PostProcessCurrentCount = Math.Min(_processData.ProgressValue++, _processData.TotalCount);
       }

@@ -41,7 +41,7 @@ namespace AEPPostProcessor.Classes
 				ProcessedDate = _processData.ProcessedDate,
 				EmailFolderPath = folderPath,
 				OutlookApplication = _processData.OutlookApplication,
-				WordApplication = ProcessMonitor.GetNewWordApplication(),
+				WordApplication = ProcessMonitor.GetWordApplication(),
 				Profile = _profile
 			};
 			
