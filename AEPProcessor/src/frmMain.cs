@@ -60,8 +60,7 @@ namespace AEPProcessor
 
             tmrMain.Enabled = true;
 
-            ShutdownWatcher sw = ShutdownWatcher.Instance;
-            sw.OnShuttingDown += (s, e) => { this._terminate = true; };
+            ShutdownWatcher.Instance.OnShuttingDown += (s, e) => { this._terminate = true; };
 
             Application.ApplicationExit += (this.Application_ApplicationExit);
         }

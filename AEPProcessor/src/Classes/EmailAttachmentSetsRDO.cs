@@ -38,8 +38,8 @@ namespace AEPProcessor.Classes
 
                         try
                         {
-                            RDOMail m = email.Session.GetMessageFromMsgFile(path, false);
-                            ReadFromEmail(m, EmailAttachmentSetRDO.EmbeddingTypes.Embedded);
+                            RDOMail embeddedEmail = email.Session.GetMessageFromMsgFile(path, false);
+                            ReadFromEmail(embeddedEmail, EmailAttachmentSetRDO.EmbeddingTypes.Embedded);
                             File.Delete(path);
                         }
                         catch (Exception ex)

@@ -53,10 +53,10 @@ namespace AEPProcessor.Classes
                 {
                     // first check if there are any instances of Word currently running
                     bool alreadyRunning = false;
-                    Microsoft.Office.Interop.Word.Application alreadyRunningApplication = null;
+                    Microsoft.Office.Interop.Word.Application currentWord = null;
                     try
                     {
-                        alreadyRunningApplication = Marshal.GetActiveObject("Word.Application") as Microsoft.Office.Interop.Word.Application;
+                        currentWord = Marshal.GetActiveObject("Word.Application") as Microsoft.Office.Interop.Word.Application;
                     }
                     catch (Exception)
                     {
@@ -64,14 +64,14 @@ namespace AEPProcessor.Classes
                     }
                     try
                     {                                                
-                        alreadyRunning = alreadyRunningApplication != null;
+                        alreadyRunning = currentWord != null;
                         // When no Word is running, one is started before the snapshot below, so
                         // that instance is already among previousProcessIds and is not taken for
                         // the new one.
-                        if (alreadyRunningApplication == null)
+                        if (currentWord == null)
                         {
                             // start new, hidden instance of Word
-                            alreadyRunningApplication = new Microsoft.Office.Interop.Word.Application();
+                            currentWord = new Microsoft.Office.Interop.Word.Application();
                         }
                     }
                     catch (Exception)
@@ -96,10 +96,10 @@ namespace AEPProcessor.Classes
                     // save the process ID of the Word instance started by AEP so it can be killed cleanly if an exception was generated
                     try
                     {
-                        List<int> wds = Process.GetProcessesByName("winword").Select(p => p.Id).Where(p => !previousProcessIds.Contains(p)).ToList();
+                        List<int> currentProcessIds = Process.GetProcessesByName("winword").Select(p => p.Id).Where(p => !previousProcessIds.Contains(p)).ToList();
                         // The ID is stored only when exactly one new winword process appeared; if
                         // none or several appeared, no ID is kept.
-                        _pid = wds.Count == 1 ? wds.First() : -1;
+                        _pid = currentProcessIds.Count == 1 ? currentProcessIds.First() : -1;
                     }
                     catch (Exception ex)
                     {
@@ -110,7 +110,7 @@ namespace AEPProcessor.Classes
                     // had already opened is left running.
                     if (!alreadyRunning)
                     {
-                        alreadyRunningApplication.Quit(); // get rid of the instance of Word that wasn't used by AEP
+                        currentWord.Quit(); // get rid of the instance of Word that wasn't used by AEP
                     }
                 }
                 catch (Exception error)
@@ -121,17 +121,17 @@ namespace AEPProcessor.Classes
         }
 
         /// <summary>
-        /// Returns the shared instance, not a new one, despite the name. It is null if starting
+        /// Returns the shared instance, started if none is running. It is null if starting
         /// Word failed.
         /// </summary>
-        public static Microsoft.Office.Interop.Word.Application GetNewWordApplication()
+        public static Microsoft.Office.Interop.Word.Application GetWordApplication()
         {
             EnsureWordApplicationIsRunning();
             return _word;
         }
 
         /// <summary>
-        /// Afterwards GetNewWordApplication starts a fresh instance. _pid is not reset.
+        /// Afterwards GetWordApplication starts a fresh instance. _pid is not reset.
         /// </summary>
         public static void ExitWord()
         {

@@ -40,7 +40,7 @@ namespace AEPProcessor.Classes
             {
                 EmailFolderPath = receivedItem.FolderPath,
                 OutlookApplication = _processData.OutlookApplication,
-                WordApplication = ProcessMonitor.GetNewWordApplication()
+                WordApplication = ProcessMonitor.GetWordApplication()
             };
 
             for (int index = 0; index < _processData.Profiles.List.Count; index++)

@@ -43,14 +43,14 @@ namespace AEPProcessor.Classes
                 };
                 // One received mail can yield several sets, each with its own mail and
                 // attachments, so the outer loops walk sets and then attachments.
-                EmailAttachmentSetsO set = new EmailAttachmentSetsO(email, receivedItem.FolderPath, _processData.OutlookApplication);
+                EmailAttachmentSetsO emailAttachmentSets = new EmailAttachmentSetsO(email, receivedItem.FolderPath, _processData.OutlookApplication);
 
-                foreach (EmailAttachmentSetO eas in set.Items)
+                foreach (EmailAttachmentSetO attachmentSet in emailAttachmentSets.Items)
                 {
                     // processedItem is shared across every set, attachment and profile, so each
                     // field is set again before every save and holds the last values afterwards.
-                    processedItem.EMail = eas.Email;
-                    foreach (Attachment attachment in eas.Attachments)
+                    processedItem.EMail = attachmentSet.Email;
+                    foreach (Attachment attachment in attachmentSet.Attachments)
                     {
                         // save the attachment for each profile in the list
                         foreach (Profile profile in _processData.Profiles.List)
@@ -69,7 +69,7 @@ namespace AEPProcessor.Classes
                                     {
                                         // The common folder is worked out only when the profile
                                         // saves all attachments; otherwise it is an empty string.
-                                        processedItem.CommonFolderPath = profile.TaskSaveAttachments.StorageManager.SaveAllAttachments ? set.GetCommonFolderPath(profile) : "";
+                                        processedItem.CommonFolderPath = profile.TaskSaveAttachments.StorageManager.SaveAllAttachments ? emailAttachmentSets.GetCommonFolderPath(profile) : "";
                                         processedItem.Profile = profile;
                                         processedItem.Attachment = attachment;
                                         TaskDataSaveAttachments taskData = new TaskDataSaveAttachments()
@@ -144,9 +144,9 @@ namespace AEPProcessor.Classes
                                                 processedItem.AddTaskData(taskData);
                                             }
                                         }
-                                        catch (Exception nex)
+                                        catch (Exception ex)
                                         {
-                                            ErrorLog.Instance.Add(new ErrorLogItem(nex));
+                                            ErrorLog.Instance.Add(new ErrorLogItem(ex));
                                         }
                                     }
                                 }

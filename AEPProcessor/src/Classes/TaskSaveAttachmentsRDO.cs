@@ -43,12 +43,12 @@ namespace AEPProcessor.Classes
                 };
                 // Each set carries its own RDO mail and attachments. The fields of processedItem
                 // are overwritten on each pass and keep the last values.
-                EmailAttachmentSetsRDO set = new EmailAttachmentSetsRDO(email, receivedItem.FolderPath);
+                EmailAttachmentSetsRDO emailAttachmentSets = new EmailAttachmentSetsRDO(email, receivedItem.FolderPath);
 
-                foreach (EmailAttachmentSetRDO eas in set.Items)
+                foreach (EmailAttachmentSetRDO attachmentSet in emailAttachmentSets.Items)
                 {
-                    processedItem.EMailRDO = eas.Email;
-                    foreach (RDOAttachment attachment in eas.Attachments)
+                    processedItem.EMailRDO = attachmentSet.Email;
+                    foreach (RDOAttachment attachment in attachmentSet.Attachments)
                     {
                         // save the attachment for each profile in the list
                         foreach (Profile profile in _processData.Profiles.List)
@@ -64,7 +64,7 @@ namespace AEPProcessor.Classes
                                     {
                                         // The common folder is set only when the profile saves all
                                         // attachments; otherwise it is an empty string.
-                                        processedItem.CommonFolderPath = profile.TaskSaveAttachments.StorageManager.SaveAllAttachments ? set.GetCommonFolderPath(profile) : "";
+                                        processedItem.CommonFolderPath = profile.TaskSaveAttachments.StorageManager.SaveAllAttachments ? emailAttachmentSets.GetCommonFolderPath(profile) : "";
                                         processedItem.Profile = profile;
                                         processedItem.AttachmentRDO = attachment;
                                         TaskDataSaveAttachments taskData = new TaskDataSaveAttachments()
@@ -140,9 +140,9 @@ namespace AEPProcessor.Classes
                                                 processedItem.AddTaskData(taskData);
                                             }
                                         }
-                                        catch (Exception nex)
+                                        catch (Exception ex)
                                         {
-                                            ErrorLog.Instance.Add(new ErrorLogItem(nex));
+                                            ErrorLog.Instance.Add(new ErrorLogItem(ex));
                                         }
                                     }
                                 }

@@ -40,7 +40,7 @@ namespace AEPProcessor.Classes
             {
                 EmailFolderPath = receivedItem.FolderPath,
                 OutlookApplication = _processData.OutlookApplication,
-                WordApplication = ProcessMonitor.GetNewWordApplication()
+                WordApplication = ProcessMonitor.GetWordApplication()
             };
 
             for (int i = 0; i < _processData.Profiles.List.Count; i++)
@@ -55,29 +55,29 @@ namespace AEPProcessor.Classes
                         var folderPaths = SubFolderHelper.GetFolderPathsO(_processData.OutlookNameSpace, new System.Collections.Generic.List<Profile>() { profile });
                         if (folderPaths.Any(f => f.Equals(receivedItem.FolderPath, StringComparison.CurrentCultureIgnoreCase)))
                         {
-                            // aa1 is true when file names come neither from the storage properties
-                            // nor from either filename filter. A mail with attachments is then
-                            // saved once as a whole.
-                            bool aa1 = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename) && String.IsNullOrEmpty(profile.Filter.FilenameDNC);
-                            // aa2 ignores FilenameDNC, so a mail without attachments is saved
-                            // whole even when only that filter is set.
-                            bool aa2 = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename);
+                            // True when file names come neither from the storage properties nor from
+                            // either filename filter. A mail with attachments is then saved once as a
+                            // whole.
+                            bool saveWholeWithAttachments = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename) && String.IsNullOrEmpty(profile.Filter.FilenameDNC);
+                            // Ignores FilenameDNC, so a mail without attachments is saved whole even
+                            // when only that filter is set.
+                            bool saveWholeWithoutAttachments = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename);
                             processedItem.Profile = profile;
-                            EmailAttachmentSetsO set = new EmailAttachmentSetsO(email, receivedItem.FolderPath, _processData.OutlookApplication);
+                            EmailAttachmentSetsO emailAttachmentSets = new EmailAttachmentSetsO(email, receivedItem.FolderPath, _processData.OutlookApplication);
 
-                            foreach (EmailAttachmentSetO eas in set.Items)
+                            foreach (EmailAttachmentSetO attachmentSet in emailAttachmentSets.Items)
                             {
-                                processedItem.EMail = eas.Email;
+                                processedItem.EMail = attachmentSet.Email;
                                 // Otherwise each attachment is tried in turn until one save
                                 // succeeds, so each set is saved at most once. A set with no
                                 // attachments and a filter set is not saved at all.
-                                if ((eas.Attachments.Count > 0 && aa1) || (eas.Attachments.Count == 0 && aa2))
+                                if ((attachmentSet.Attachments.Count > 0 && saveWholeWithAttachments) || (attachmentSet.Attachments.Count == 0 && saveWholeWithoutAttachments))
                                 {
                                     RunTask(profile, processedItem, true);
                                 }
                                 else
                                 {
-                                    foreach (Attachment attachment in eas.Attachments)
+                                    foreach (Attachment attachment in attachmentSet.Attachments)
                                     {
                                         processedItem.Attachment = attachment;
                                         if (RunTask(profile, processedItem, false))

@@ -38,7 +38,7 @@ namespace AEPProcessor.Classes
             {
                 EmailFolderPath = receivedItem.FolderPath,
                 OutlookApplication = _processData.OutlookApplication,
-                WordApplication = ProcessMonitor.GetNewWordApplication(),
+                WordApplication = ProcessMonitor.GetWordApplication(),
                 Session = _processData.Session,
                 OriginalEMailRDO = email
             };
@@ -57,25 +57,25 @@ namespace AEPProcessor.Classes
                         {
                             // With no name-bearing properties and no filename filters, a mail with
                             // attachments is saved whole.
-                            bool aa1 = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename) && String.IsNullOrEmpty(profile.Filter.FilenameDNC);
-                            // aa2 leaves out FilenameDNC, so a mail without attachments is saved
-                            // whole unless a Filename filter is set.
-                            bool aa2 = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename);
+                            bool saveWholeWithAttachments = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename) && String.IsNullOrEmpty(profile.Filter.FilenameDNC);
+                            // Leaves out FilenameDNC, so a mail without attachments is saved whole
+                            // unless a Filename filter is set.
+                            bool saveWholeWithoutAttachments = profile.TaskSaveEmails.StorageManager.GetUsesFileNameProperties() == false && String.IsNullOrEmpty(profile.Filter.Filename);
                             processedItem.Profile = profile;
-                            EmailAttachmentSetsRDO set = new EmailAttachmentSetsRDO(email, receivedItem.FolderPath);
+                            EmailAttachmentSetsRDO emailAttachmentSets = new EmailAttachmentSetsRDO(email, receivedItem.FolderPath);
 
-                            foreach (EmailAttachmentSetRDO eas in set.Items)
+                            foreach (EmailAttachmentSetRDO attachmentSet in emailAttachmentSets.Items)
                             {
-                                processedItem.EMailRDO = eas.Email;
+                                processedItem.EMailRDO = attachmentSet.Email;
                                 // Otherwise attachments are tried until the first save succeeds. A
                                 // set with no attachments and a Filename filter set is not saved.
-                                if ((eas.Attachments.Count > 0 && aa1) || (eas.Attachments.Count == 0 && aa2))
+                                if ((attachmentSet.Attachments.Count > 0 && saveWholeWithAttachments) || (attachmentSet.Attachments.Count == 0 && saveWholeWithoutAttachments))
                                 {
                                     RunTask(profile, processedItem, true);
                                 }
                                 else
                                 {
-                                    foreach (RDOAttachment attachment in eas.Attachments)
+                                    foreach (RDOAttachment attachment in attachmentSet.Attachments)
                                     {
                                         processedItem.AttachmentRDO = attachment;
                                         if (RunTask(profile, processedItem, false))
