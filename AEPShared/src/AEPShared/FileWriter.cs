@@ -7,13 +7,11 @@ using System.Web;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
-using Attachments = Redemption.RDOAttachments;
-using EncryptedMessage = Redemption.RDOEncryptedMessage;
-using EncryptedMsgAs = Redemption.rdoSaveAsType;
+using RDOAttachments = Redemption.RDOAttachments;
+using RDOEncryptedMessage = Redemption.RDOEncryptedMessage;
+using rdoSaveAsType = Redemption.rdoSaveAsType;
 using Exception = System.Exception;
 using FileTypes = AEPShared.TaskSaveEmails.FileTypes;
-using Mail = Redemption.RDOMail;
-using MailType = Redemption.rdoMailType;
 
 namespace AEPShared {
 	public class FileWriter {
@@ -29,7 +27,7 @@ namespace AEPShared {
 			// With a common folder set, attachment filtering is skipped here and the attachment
 			// check is treated as passed; the storage path for that case is built from
 			// CommonFolderPath in DoSave.
-			bool windowsTrick = processedItem.Profile.TaskType == Task.Types.SaveAttachments && !string.IsNullOrEmpty(processedItem.CommonFolderPath);
+			bool useCommonFolder = processedItem.Profile.TaskType == Task.Types.SaveAttachments && !string.IsNullOrEmpty(processedItem.CommonFolderPath);
 
 			// The Redemption objects take precedence whenever EMailRDO is set; the Outlook object
 			// model items are used only when it is null, and every later step makes the same
@@ -37,7 +35,7 @@ namespace AEPShared {
 			if (processedItem.EMailRDO != null) {
 				valid = processedItem.Profile.Filter.IsValidMail(processedItem.EMailRDO);
 				if (valid) {
-					valid &= windowsTrick || processedItem.Profile.Filter.IsValidAttachment(processedItem.AttachmentRDO, allowNullAttachment);
+					valid &= useCommonFolder || processedItem.Profile.Filter.IsValidAttachment(processedItem.AttachmentRDO, allowNullAttachment);
 					if (valid && processedItem.Profile.PostProcessing.Active) {
 						valid &= processedItem.Profile.PostProcessing.IsValidDate(processedItem.EMailRDO.ReceivedTime);
 					}
@@ -45,7 +43,7 @@ namespace AEPShared {
 			} else {
 				valid = processedItem.Profile.Filter.IsValidMail(processedItem.EMail);
 				if (valid) {
-					valid &= windowsTrick || processedItem.Profile.Filter.IsValidAttachment(processedItem.EMail, processedItem.Attachment, allowNullAttachment);
+					valid &= useCommonFolder || processedItem.Profile.Filter.IsValidAttachment(processedItem.EMail, processedItem.Attachment, allowNullAttachment);
 					if (valid && processedItem.Profile.PostProcessing.Active) {
 						valid &= processedItem.Profile.PostProcessing.IsValidDate(processedItem.EMail.ReceivedTime);
 					}
@@ -456,18 +454,18 @@ namespace AEPShared {
 														// embedding without encryption. The encrypted mail
 														// is saved, reopened from the file, decrypted, and
 														// then saved again under the same name.
-														if (!(processedItem.OriginalEMailRDO is EncryptedMessage) || pdfOptions.EmailEncryption == PDFOptions.Encryptions.WithEncryption) {
+														if (!(processedItem.OriginalEMailRDO is RDOEncryptedMessage) || pdfOptions.EmailEncryption == PDFOptions.Encryptions.WithEncryption) {
 															processedItem.OriginalEMailRDO.SaveAs(fullPath);
 														} else {
-															(processedItem.OriginalEMailRDO as Mail).SaveAs(fullPath, EncryptedMsgAs.olMSGUnicode);
-															var encryptedMessage = processedItem.Session.GetMessageFromMsgFile(fullPath) as EncryptedMessage;
+															processedItem.OriginalEMailRDO.SaveAs(fullPath, rdoSaveAsType.olMSGUnicode);
+															var encryptedMessage = processedItem.Session.GetMessageFromMsgFile(fullPath) as RDOEncryptedMessage;
 															var message = encryptedMessage.GetDecryptedMessage();
 															encryptedMessage.Delete(Type.Missing);
 															try {
 																File.Delete(fullPath);
 															} catch {/**/}
-															(message as Mail).SaveAs(fullPath, EncryptedMsgAs.olMSGUnicode);
-															(message as Mail).Delete();
+															message.SaveAs(fullPath, rdoSaveAsType.olMSGUnicode);
+															message.Delete();
 														}
 
 														// Every embed is followed by SaveToFile on the same
@@ -485,24 +483,24 @@ namespace AEPShared {
 													}
 
 													if (pdfOptions.EmbedEmbeddedEmails || pdfOptions.EmbedAttachments) {
-														Attachments rptAttachments = processedItem.EMailRDO.Attachments;
-														if (processedItem.OriginalEMailRDO is EncryptedMessage) {
-															rptAttachments = (processedItem.OriginalEMailRDO as EncryptedMessage)?.GetDecryptedMessage()?.Attachments;
+														RDOAttachments attachments = processedItem.EMailRDO.Attachments;
+														if (processedItem.OriginalEMailRDO is RDOEncryptedMessage) {
+															attachments = (processedItem.OriginalEMailRDO as RDOEncryptedMessage)?.GetDecryptedMessage()?.Attachments;
 														}
 														// The Count comparison is lifted, so a null
 														// collection, for example when decryption fails,
 														// makes the test false and the loop simply does not
 														// run.
-														for (int i = 1; i <= rptAttachments?.Count; i++) {
-															var attachment = rptAttachments[i];
+														for (int i = 1; i <= attachments?.Count; i++) {
+															var attachment = attachments[i];
 															if (attachment != null) {
 																if (pdfOptions.EmbedEmbeddedEmails && attachment.Type == Redemption.rdoAttachmentType.olEmbeddedItem) {
 																	var embeddedEmail = attachment.EmbeddedMsg;
 																	// An encrypted embedded mail is decrypted only when
 																	// the option asks for it; a failed decryption marks
 																	// the whole PDF as failed.
-																	if (embeddedEmail is EncryptedMessage && pdfOptions.EmbeddedEmailEncryption == PDFOptions.Encryptions.WithoutEncryption) {
-																		embeddedEmail = (embeddedEmail as EncryptedMessage).GetDecryptedMessage();
+																	if (embeddedEmail is RDOEncryptedMessage && pdfOptions.EmbeddedEmailEncryption == PDFOptions.Encryptions.WithoutEncryption) {
+																		embeddedEmail = (embeddedEmail as RDOEncryptedMessage).GetDecryptedMessage();
 																		embedError |= embeddedEmail == null;
 																	}
 																	if (embeddedEmail != null) {
@@ -665,22 +663,22 @@ namespace AEPShared {
 				// For an encrypted original, the two retained types keep the encryption. The plain
 				// MSG types instead decrypt the message through a temporary file and save the
 				// decrypted copy.
-				if (processedItem.OriginalEMailRDO is EncryptedMessage && (fileType == FileTypes.olMSG || fileType == FileTypes.olMSGEncryptionRetained || fileType == FileTypes.olMSGUnicode || fileType == FileTypes.olMSGUnicodeEncryptionRetained)) {
+				if (processedItem.OriginalEMailRDO is RDOEncryptedMessage && (fileType == FileTypes.olMSG || fileType == FileTypes.olMSGEncryptionRetained || fileType == FileTypes.olMSGUnicode || fileType == FileTypes.olMSGUnicodeEncryptionRetained)) {
 					// User wants to save mail as MSG
 					if (fileType == FileTypes.olMSGEncryptionRetained) {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSG);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSG);
 					} else if (fileType == FileTypes.olMSGUnicodeEncryptionRetained) {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSGUnicode);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSGUnicode);
 					} else {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSGUnicode);
-						var encryptedMessage = processedItem.Session.GetMessageFromMsgFile(tempPath) as EncryptedMessage;
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSGUnicode);
+						var encryptedMessage = processedItem.Session.GetMessageFromMsgFile(tempPath) as RDOEncryptedMessage;
 						var message = encryptedMessage.GetDecryptedMessage();
 						encryptedMessage.Delete(Type.Missing);
 						try {
 							File.Delete(tempPath);
 						} catch {/**/}
 						tempPath = Path.GetTempFileName() + ".msg";
-						message.SaveAs(tempPath, (EncryptedMsgAs)fileType);
+						message.SaveAs(tempPath, (rdoSaveAsType)fileType);
 						message.Delete(Type.Missing);
 					}
 				} else if (processedItem.OriginalEMailRDO != null) {
@@ -689,7 +687,7 @@ namespace AEPShared {
 						// temporary folder, presumably so any related files the save creates sit
 						// with the final file.
 						tempPath = Path.Combine(Path.GetDirectoryName(taskData.FullPath), Path.GetFileNameWithoutExtension(taskData.FullPath) + ".tmp");
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSGUnicode);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSGUnicode);
 						var item = (MailItem)processedItem.OutlookApplication.CreateItemFromTemplate(tempPath);
 						try {
 							// The property is cleared before saving; a failure to clear it is
@@ -699,11 +697,11 @@ namespace AEPShared {
 						item.SaveAs(tempPath, (OlSaveAsType)fileType);
 						item.Delete();
 					} else if (fileType == FileTypes.olMSGEncryptionRetained) {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSG);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSG);
 					} else if (fileType == FileTypes.olMSGUnicodeEncryptionRetained) {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, EncryptedMsgAs.olMSGUnicode);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, rdoSaveAsType.olMSGUnicode);
 					} else {
-						processedItem.OriginalEMailRDO.SaveAs(tempPath, (EncryptedMsgAs)fileType);
+						processedItem.OriginalEMailRDO.SaveAs(tempPath, (rdoSaveAsType)fileType);
 					}
 				} else if (fileType == FileTypes.olMSG) {
 					processedItem.EMail.SaveAs(tempPath, OlSaveAsType.olMSG);

@@ -84,19 +84,19 @@ namespace AEPShared {
 				bool subjectDncValid = string.IsNullOrEmpty( SubjectDNC ) || IsValidProperty( SubjectDNC, mail.Subject, ComparisonOperators.DoesNotContain );
 
 				bool messageHeaderValid = string.IsNullOrEmpty( MessageHeader );
-				bool messageHeaderNameDncValid = string.IsNullOrEmpty( MessageHeaderDNC );
+				bool messageHeaderDncValid = string.IsNullOrEmpty( MessageHeaderDNC );
 				// The header is fetched only when a header filter is set, because reading it is
 				// extra work per mail.
-				if ( !messageHeaderValid || !messageHeaderNameDncValid ) {
+				if ( !messageHeaderValid || !messageHeaderDncValid ) {
 					string messageHeader = MailWrapper.GetOutlookMailHeader( mail );
 					messageHeaderValid = IsValidProperty( MessageHeader, messageHeader, ComparisonOperators.Contains );
-					messageHeaderNameDncValid = IsValidProperty( MessageHeaderDNC, messageHeader, ComparisonOperators.DoesNotContain );
+					messageHeaderDncValid = IsValidProperty( MessageHeaderDNC, messageHeader, ComparisonOperators.DoesNotContain );
 				}
 
 				valid = senderNameValid && senderNameDncValid && senderAddressValid && senderAddressDncValid
 					&& recipientNameValid && recipientNameDncValid && recipientAddressValid && recipientAddressDncValid
 					&& subjectValid && subjectDncValid
-					&& messageHeaderValid && messageHeaderNameDncValid;
+					&& messageHeaderValid && messageHeaderDncValid;
 			} catch (Exception ex) {
 				ErrorLog.Instance.Add( new ErrorLogItem( ex ) );
 			}
@@ -148,17 +148,17 @@ namespace AEPShared {
 				bool subjectDncValid = string.IsNullOrEmpty( SubjectDNC ) || IsValidProperty( SubjectDNC, mail.Subject, ComparisonOperators.DoesNotContain );
 
 				bool messageHeaderValid = string.IsNullOrEmpty( MessageHeader );
-				bool messageHeaderNameDncValid = string.IsNullOrEmpty( MessageHeaderDNC );
-				if ( !messageHeaderValid || !messageHeaderNameDncValid ) {
+				bool messageHeaderDncValid = string.IsNullOrEmpty( MessageHeaderDNC );
+				if ( !messageHeaderValid || !messageHeaderDncValid ) {
 					string messageHeader = MailWrapper.GetRDOMailHeader( mail );
 					messageHeaderValid = IsValidProperty( MessageHeader, messageHeader, ComparisonOperators.Contains );
-					messageHeaderNameDncValid = IsValidProperty( MessageHeaderDNC, messageHeader, ComparisonOperators.DoesNotContain );
+					messageHeaderDncValid = IsValidProperty( MessageHeaderDNC, messageHeader, ComparisonOperators.DoesNotContain );
 				}
 
 				valid = senderNameValid && senderNameDncValid && senderAddressValid && senderAddressDncValid
 					&& recipientNameValid && recipientNameDncValid && recipientAddressValid && recipientAddressDncValid
 					&& subjectValid && subjectDncValid
-					&& messageHeaderValid && messageHeaderNameDncValid;
+					&& messageHeaderValid && messageHeaderDncValid;
 			} catch (Exception ex) {
 				ErrorLog.Instance.Add( new ErrorLogItem( ex ) );
 			}
@@ -332,9 +332,9 @@ namespace AEPShared {
 						// If the data property cannot be read, the error is logged and the
 						// displayed size is used instead of failing.
 						try {
-							dynamic sizeAttachment = attachmentO.PropertyAccessor.GetProperty( "http://schemas.microsoft.com/mapi/proptag/0x37010102" );
-							if ( sizeAttachment != null ) {
-								size = sizeAttachment.Length;
+							dynamic attachmentData = attachmentO.PropertyAccessor.GetProperty( "http://schemas.microsoft.com/mapi/proptag/0x37010102" );
+							if ( attachmentData != null ) {
+								size = attachmentData.Length;
 							}
 						} catch (Exception ex) {
 							ErrorLog.Instance.Add( new ErrorLogItem( ex ) );

@@ -405,7 +405,6 @@ namespace AEPShared
         /// </summary>
         public static bool SetDefaultPrinter(string defaultPrinterName)
         {
-            Boolean b = false;
             using (ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
             {
                 using (ManagementObjectCollection moc = objectSearcher.Get())
@@ -422,7 +421,7 @@ namespace AEPShared
             }
 
 
-            return b;
+            return false;
         }
         public static string GetDefaultPrinterName()
         {
@@ -485,31 +484,31 @@ namespace AEPShared
             // A separate PowerPoint instance is started per file and quit in the finally block,
             // unlike Word, which is shared through processedItem.
             PowerPoint.Application app = new PowerPoint.Application();
-            PowerPoint.Presentation wordDoc = null;
+            PowerPoint.Presentation presentation = null;
             try
             {
                 Thread.Sleep(AppData.GetWordPause());
-                wordDoc = app.Presentations.Open(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
-                wordDoc.Application.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
+                presentation = app.Presentations.Open(path, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
+                presentation.Application.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
                 try
                 {
-                    wordDoc.Application.DisplayDocumentInformationPanel = false;
+                    presentation.Application.DisplayDocumentInformationPanel = false;
                 }
                 catch { }
                 try
                 {
-                    wordDoc.Application.DisplayAlerts = PpAlertLevel.ppAlertsNone;
+                    presentation.Application.DisplayAlerts = PpAlertLevel.ppAlertsNone;
                 }
                 catch { }
                 Thread.Sleep(AppData.GetWordPause());
-                wordDoc.ExportAsFixedFormat(PDFFile, PowerPoint.PpFixedFormatType.ppFixedFormatTypePDF, PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentScreen, Microsoft.Office.Core.MsoTriState.msoFalse, PpPrintHandoutOrder.ppPrintHandoutVerticalFirst, PowerPoint.PpPrintOutputType.ppPrintOutputSlides, Microsoft.Office.Core.MsoTriState.msoFalse, null, PowerPoint.PpPrintRangeType.ppPrintAll, "", false, true, true, true, false, Type.Missing);
+                presentation.ExportAsFixedFormat(PDFFile, PowerPoint.PpFixedFormatType.ppFixedFormatTypePDF, PowerPoint.PpFixedFormatIntent.ppFixedFormatIntentScreen, Microsoft.Office.Core.MsoTriState.msoFalse, PpPrintHandoutOrder.ppPrintHandoutVerticalFirst, PowerPoint.PpPrintOutputType.ppPrintOutputSlides, Microsoft.Office.Core.MsoTriState.msoFalse, null, PowerPoint.PpPrintRangeType.ppPrintAll, "", false, true, true, true, false, Type.Missing);
                 Thread.Sleep(AppData.GetWordPause());
             }
             finally
             {
-                if (wordDoc != null)
+                if (presentation != null)
                 {
-                    wordDoc.Close();
+                    presentation.Close();
                 }
                 app.Quit();
             }
@@ -597,8 +596,7 @@ namespace AEPShared
             {
                 // StandardPrintController prints without showing the progress dialog that the default
                 // controller would display.
-                System.Drawing.Printing.PrintController printController = new System.Drawing.Printing.StandardPrintController();
-                printDocument.PrintController = printController;
+                printDocument.PrintController = new System.Drawing.Printing.StandardPrintController();
                 printDocument.DocumentName = Path.GetFileName(path);
                 // The task's settings are applied to this document's own PrinterSettings, so the
                 // printer chosen for the task is used regardless of the system default.
@@ -755,16 +753,16 @@ namespace AEPShared
                 startOfDoc = oDoc.Content.Start;
                 endOfDoc = oDoc.Content.End;
 
-                Word.Range doc = oDoc.Range(ref startOfDoc, ref endOfDoc);
-                doc.Select();
-                doc.Font.Size = taskData.PlainTextFontSettings.Size;
-                doc.Font.Name = taskData.PlainTextFontSettings.Name;
+                Word.Range range = oDoc.Range(ref startOfDoc, ref endOfDoc);
+                range.Select();
+                range.Font.Size = taskData.PlainTextFontSettings.Size;
+                range.Font.Name = taskData.PlainTextFontSettings.Name;
                 // Word font flags take 1 for on and 0 for off, so each style flag from the FontStyle
                 // is converted separately.
-                doc.Font.Bold = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Bold) ? 1 : 0;
-                doc.Font.Italic = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Italic) ? 1 : 0;
-                doc.Font.StrikeThrough = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Strikeout) ? 1 : 0;
-                doc.Font.Underline = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Underline) ? WdUnderline.wdUnderlineSingle : WdUnderline.wdUnderlineNone;
+                range.Font.Bold = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Bold) ? 1 : 0;
+                range.Font.Italic = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Italic) ? 1 : 0;
+                range.Font.StrikeThrough = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Strikeout) ? 1 : 0;
+                range.Font.Underline = taskData.PlainTextFontSettings.Style.HasFlag(System.Drawing.FontStyle.Underline) ? WdUnderline.wdUnderlineSingle : WdUnderline.wdUnderlineNone;
 
                 oDoc.ExportAsFixedFormat(PDFFile, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint, WdExportRange.wdExportAllDocument, 1, 1, WdExportItem.wdExportDocumentContent, false, true, WdExportCreateBookmarks.wdExportCreateNoBookmarks, true, true, false);
                 Thread.Sleep(AppData.GetWordPause());

@@ -199,15 +199,15 @@ namespace AEPShared
         {
             if (taskData is TaskDataSaveAttachments)
             {
-                DataListSaveAttachments.Add((taskData as TaskDataSaveAttachments));
+                DataListSaveAttachments.Add(taskData as TaskDataSaveAttachments);
             }
             else if (taskData is TaskDataSaveEmails)
             {
-                DataListSaveEmails.Add((taskData as TaskDataSaveEmails));
+                DataListSaveEmails.Add(taskData as TaskDataSaveEmails);
             }
             else if (taskData is TaskDataPrint)
             {
-                DataListPrint.Add((taskData as TaskDataPrint));
+                DataListPrint.Add(taskData as TaskDataPrint);
             }
         }
 

@@ -57,14 +57,14 @@ namespace AEPShared
                 return;
             }
 
-            HashSet<int> existingProfiles = new HashSet<int>(profiles.List.Select(p => p.Id));
+            HashSet<int> existingProfileIds = new HashSet<int>(profiles.List.Select(p => p.Id));
             // Keys are copied to a list first, because removing from Dict while enumerating it
             // would throw.
-            var profileStatussesToRemove = Dict.Where(ps => !existingProfiles.Contains(ps.Key)).Select(ps => ps.Key).ToList();
+            var profileIdsToRemove = Dict.Where(ps => !existingProfileIds.Contains(ps.Key)).Select(ps => ps.Key).ToList();
 
-            if (profileStatussesToRemove.Count > 0)
+            if (profileIdsToRemove.Count > 0)
             {
-                profileStatussesToRemove.ForEach(g => Dict.Remove(g));
+                profileIdsToRemove.ForEach(profileId => Dict.Remove(profileId));
                 Save();
             }
         }

@@ -93,7 +93,7 @@ namespace AEPShared
             try
             {
                 // A JSON round trip gives a deep copy with no shared nested objects.
-                profile = JsonConvert.DeserializeObject<Profile>(JsonConvert.SerializeObject(profileToCopy, Formatting.Indented)); ;
+                profile = JsonConvert.DeserializeObject<Profile>(JsonConvert.SerializeObject(profileToCopy, Formatting.Indented));
                 // An existing copy suffix is stripped first so copying a copy does not stack
                 // suffixes.
                 Regex regexToBeRemoved = new Regex(" - " + SharedGlobalStrings.Kopie + " " + @"\(\d+\)");

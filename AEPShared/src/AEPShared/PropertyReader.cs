@@ -182,26 +182,26 @@ namespace AEPShared
         {
             int startIndex = 0;
             int length = 0;
-            Tuple<int, int> t = GetGroupCollectionAsTuple(args);
+            Tuple<int, int> startAndLength = GetGroupCollectionAsTuple(args);
             if (args == null)
             {
                 return propertyValue;
             }
             // Both set: substring from start with that length. Only length: prefix of that length.
             // Only start: everything from start on.
-            if (t.Item1 != 0 && t.Item2 != 0)
+            if (startAndLength.Item1 != 0 && startAndLength.Item2 != 0)
             {
-                startIndex = t.Item1;
-                length = t.Item2;
+                startIndex = startAndLength.Item1;
+                length = startAndLength.Item2;
             }
-            else if (t.Item1 == 0)
+            else if (startAndLength.Item1 == 0)
             {
                 startIndex = 0;
-                length = t.Item2;
+                length = startAndLength.Item2;
             }
             else
             {
-                startIndex = t.Item1;
+                startIndex = startAndLength.Item1;
                 length = Math.Max(0, propertyValue.Length - startIndex);
             }
             // Start and length are clamped so an oversized request returns what is there instead
@@ -225,7 +225,7 @@ namespace AEPShared
         {
             int startIndex = 0;
             int length = 0;
-            Tuple<int, int> t = GetGroupCollectionAsTuple(args);
+            Tuple<int, int> startAndLength = GetGroupCollectionAsTuple(args);
             if (args == null)
             {
                 return propertyValue;
@@ -233,20 +233,20 @@ namespace AEPShared
             // Both set: start counted back from the end, then that length. Only length: last that
             // many characters. Only start: last that many characters, e.g. start 3 on "report"
             // gives "ort".
-            if (t.Item1 != 0 && t.Item2 != 0)
+            if (startAndLength.Item1 != 0 && startAndLength.Item2 != 0)
             {
-                startIndex = propertyValue.Length - t.Item1;
-                length = t.Item2;
+                startIndex = propertyValue.Length - startAndLength.Item1;
+                length = startAndLength.Item2;
             }
-            else if (t.Item1 == 0)
+            else if (startAndLength.Item1 == 0)
             {
-                startIndex = propertyValue.Length - t.Item2;
-                length = t.Item2;
+                startIndex = propertyValue.Length - startAndLength.Item2;
+                length = startAndLength.Item2;
             }
             else
             {
-                startIndex = propertyValue.Length - t.Item1;
-                length = t.Item1;
+                startIndex = propertyValue.Length - startAndLength.Item1;
+                length = startAndLength.Item1;
             }
             if (startIndex < 0)
             {

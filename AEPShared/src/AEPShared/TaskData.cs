@@ -134,7 +134,7 @@ namespace AEPShared
         }
 
 
-        #region IGetTaskDataInterface implementation
+        #region virtual Methods
 
         /// <summary>
         /// The base type reports saving the e-mail. Subclasses override this with their own task
